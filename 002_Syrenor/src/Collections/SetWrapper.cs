@@ -1,0 +1,9 @@
+namespace Syrenor.Collections
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class SetWrapper
+    {
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.Collections;
+using System.Runtime.Serialization.Formatters;
+
+namespace Syrenor.Remoting {
+
+    internal static class TcpServerPro {
+        private static object s_Lock = new object();
+        private static IChannel s_IChannel = null;
+
+        public static void Marshal<T>(string objectUri) where T : MarshalByRefObject, new() {
+            lock (s_Lock) {
+                var obj = Activator.CreateInstance<T>();
+                RemotingServices.Marshal(obj, objectUri, typeof(T));
+            }
+        }
+
+        public static void Marshal<T>(string objectUri, MarshalByRefObject obj) where T : class {
+            lock (s_Lock) {
+                RemotingServices.Marshal(obj, objectUri, typeof(T));
+            }
+        }
+
+        public static void Start(int port, bool enableSecurity) {
+            lock (s_Lock) {
+                if (s_IChannel != null) {
+                    throw new Exception("Tcp server is already started, please stop it first.");
+                }
+                IChannel channel = ChannelServices.GetChannel("tcp");
+                if (channel == null) {
+                    BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+                    BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
+                    serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+                    IDictionary props = new Hashtable();
+                    props["port"] = port;
+                    s_IChannel = new TcpChannel(props, clientProvider, serverProvider);
+                    ChannelServices.RegisterChannel(s_IChannel, enableSecurity);
+                }
+            }
+        }
+
+        public static void Stop() {
+            lock (s_Lock) {
+                if (s_IChannel == null) {
+                    throw new Exception("Tcp channel is null.");
+                }
+                ChannelServices.UnregisterChannel(s_IChannel);
+                s_IChannel = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+namespace Syrenor.Search
+{
+  [Serializable]
+  internal class ScoreSorter : IHitsSorter
+  {
+    /// <summary>
+    /// Both constructors overwrite this value; the parameterless one sorts descending.
+    /// </summary>
+    private bool m_ASC = true;
+    public ScoreSorter()
+      : this(false)
+    {
+    }
+    public ScoreSorter(bool ascending)
+    {
+      this.m_ASC = ascending;
+    }
+    public void Sort(Hits hits)
+    {
+      hits.HitDocs.Sort((IComparer<HitDoc>) this);
+    }
+    /// <summary>
+    /// Ties are broken by DocId, reversed along with the score direction, so ascending is the exact
+    /// reverse of descending.
+    /// </summary>
+    public int Compare(HitDoc x, HitDoc y)
+    {
+      if (this.m_ASC)
+      {
+        int num = x.Score.CompareTo(y.Score);
+        if (num == 0)
+          return y.DocId.CompareTo(x.DocId);
+        return num;
+      }
+      int num1 = y.Score.CompareTo(x.Score);
+      if (num1 == 0)
+        return x.DocId.CompareTo(y.DocId);
+      return num1;
+    }
+    public override bool Equals(object obj)
+    {
+      return true;
+    }
+    public override int GetHashCode()
+    {
+      return string.Format("ZENDAREL.SEARCH.SCORESORTER").GetHashCode();
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace Syrenor.SpaceManagement
+{
+    /// <summary>
+    /// Holds no members yet.
+    /// </summary>
+    class BuddyTagBlockHead
+    {
+    }
+}
