@@ -1,0 +1,9 @@
+namespace Syrenor.Spider.Controls
+{
+    public enum LogType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}

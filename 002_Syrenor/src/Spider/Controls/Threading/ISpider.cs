@@ -1,0 +1,6 @@
+namespace Syrenor.Spider.Controls.Threading
+{
+    public interface ISpider
+    {
+    }
+}
