@@ -1,0 +1,9 @@
+namespace Syrenor.Collections.HashLibrary
+{
+	internal enum HashType
+	{
+		MD5,
+		MySql,
+		JSHash
+	}
+}
