@@ -116,7 +116,7 @@ namespace Syrenor.Index.Storages
             get { return _bigList.Count; }
         }
 
-        public object InnerList
+        public System.Collections.IList InnerList
         {
             get { return _bigList; }
         }

@@ -50,7 +50,7 @@ namespace Syrenor.Index.Storages
             return result;
         }
 
-        public object InnerList
+        public System.Collections.IList InnerList
         {
             get { return _Keys; }
         }

@@ -99,7 +99,7 @@ namespace Syrenor.Index.Storages
             get { return __innerList.Count; }
         }
 
-        public object InnerList
+        public System.Collections.IList InnerList
         {
             get { return __innerList; }
         }
@@ -315,7 +315,7 @@ namespace Syrenor.Index.Storages
             get { return __innerList.Count; }
         }
 
-        public object InnerList
+        public System.Collections.IList InnerList
         {
             get { return __innerList; }
         }

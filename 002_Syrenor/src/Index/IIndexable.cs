@@ -1,0 +1,9 @@
+namespace Syrenor.Index
+{
+    /// <summary>
+    /// The write side of an index.
+    /// </summary>
+    interface IIndexable
+    {
+    }
+}
