@@ -7,7 +7,7 @@ namespace Syrenor.Search
     /// <example>
     /// The following creates a new BooleanQuery and combines two queries 
     /// with a logical and-
-    /// BooleanQuery boolquery = new BooleanQuery( new TermQuery(new Term("foo", "bar")), new TermQuery(new Term("veg", "pad")), QueryOperationType.OP_AND);
+    /// BooleanQuery boolquery = new BooleanQuery( new TermQuery(new Term("foo", "bar")), new TermQuery(new Term("veg", "pad")), QueryOperationType.AND);
     /// </example>
     /// </summary>
 	[Serializable]
@@ -97,9 +97,9 @@ namespace Syrenor.Search
 
 		public override string ToString()
 		{
-			// Any operator other than OP_AND prints as OR. Nested queries print with their own
+			// Any operator other than AND prints as OR. Nested queries print with their own
 			// parentheses, e.g. ((A = "1" AND B = "2") OR C = "3").
-			if (_op == QueryOperationType.OP_AND)
+			if (_op == QueryOperationType.AND)
 				return string.Format("({0} AND {1})" , _a, _b);
 			else
 				return string.Format("({0} OR {1})", _a, _b);

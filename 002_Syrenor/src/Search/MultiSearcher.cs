@@ -132,7 +132,7 @@ namespace Syrenor.Search
       ANTLRStringStream input = new ANTLRStringStream(queryString);
       QueryLexer queryLexer = new QueryLexer((ICharStream) input);
       CommonTokenStream tokens = new CommonTokenStream((ITokenSource) queryLexer);
-      QueryParser queryParser = new QueryParser((ITokenStream) tokens);
+      QueryParser queryParser = new QueryParser((Antlr.Runtime.ITokenStream) tokens);
       // The parser reads a sample document from the first child, so an empty searcher list throws
       // here.
       queryParser.SampleDoc = this.SelectDoc();

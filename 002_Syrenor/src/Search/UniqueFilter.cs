@@ -1,6 +1,5 @@
 using System;
 using Syrenor.Analysis;
-using Syrenor.Util;
 using System.Collections;
 
 namespace Syrenor.Search

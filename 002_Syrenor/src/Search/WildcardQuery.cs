@@ -1,4 +1,3 @@
-using Syrenor.Utility;
 using System;
 
 namespace Syrenor.Search

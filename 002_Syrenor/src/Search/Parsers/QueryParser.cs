@@ -4,7 +4,6 @@ using System;
 using Antlr.Runtime;
 using IList 		= System.Collections.IList;
 using ArrayList 	= System.Collections.ArrayList;
-using Stack 		= Antlr.Runtime.Collections.StackList;
 
 using IDictionary	= System.Collections.IDictionary;
 using Hashtable 	= System.Collections.Hashtable;
@@ -101,7 +100,7 @@ internal class QueryParser : Parser {
 	static readonly short[] DFA4_accept = DFA.UnpackEncodedString(DFA4_acceptS);
 	static readonly short[] DFA4_special = DFA.UnpackEncodedString(DFA4_specialS);
 
-	static readonly short[][] dfa_3 = DFA.UnpackEncodedStringArray(dfa_2s);
+	static readonly short[][] dfa_3 = Array.ConvertAll(dfa_2s, DFA.UnpackEncodedString);
 	protected class DFA4 : DFA
 	{
 		public DFA4(BaseRecognizer recognizer)
@@ -196,9 +195,9 @@ internal class QueryParser : Parser {
         return fieldValue;
     }
     
-    private Syrenor.Search.Queries.Query GetTermQuery(string fieldName, string fieldValue, bool parse)
+    private Syrenor.Search.Query GetTermQuery(string fieldName, string fieldValue, bool parse)
     {
-        Syrenor.Search.Queries.Query value = Syrenor.Search.Queries.Query.Empty;
+        Syrenor.Search.Query value = Syrenor.Search.Query.Empty;
         
         fieldValue = this.GetFieldValue(fieldValue);
         
@@ -210,13 +209,13 @@ internal class QueryParser : Parser {
                 {
                     string token = tokenStream.Current.Keyword;
                     
-                    value &= (Syrenor.Search.Queries.Query)new Syrenor.Search.Queries.Terms.TermQuery(new Syrenor.Documents.Field.Term(fieldName, this.GetFieldValue(fieldName, token)));
+                    value &= (Syrenor.Search.Query)new Syrenor.Search.TermQuery(new Syrenor.Search.Term(fieldName, this.GetFieldValue(fieldName, token)));
                 }
             }
         }
         else
         {
-            value = new Syrenor.Search.Queries.Terms.TermQuery(new Syrenor.Documents.Field.Term(fieldName, this.GetFieldValue(fieldName, fieldValue)));
+            value = new Syrenor.Search.TermQuery(new Syrenor.Search.Term(fieldName, this.GetFieldValue(fieldName, fieldValue)));
         }
         
         return value;
@@ -250,7 +249,7 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	int cnt1 = 0;
     	    	do 
@@ -306,10 +305,10 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "fieldName"
 
-    public class fieldName_return : ParserRuleReturnScope
+    public class fieldName_return : ParserRuleReturnScope<IToken>
     {
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -335,7 +334,7 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	CRITICAL2=(IToken)Match(input,CRITICAL,FOLLOW_CRITICAL_in_fieldValue67); 
     	    		CRITICAL2_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(CRITICAL2);
@@ -362,10 +361,10 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "fieldValue"
 
-    public class fieldValue_return : ParserRuleReturnScope
+    public class fieldValue_return : ParserRuleReturnScope<IToken>
     {
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -401,11 +400,11 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	PushFollow(FOLLOW_fieldName_in_termQuery82);
     	    	fieldName4 = fieldName();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldName4.Tree);
     	    	
@@ -424,7 +423,7 @@ internal class QueryParser : Parser {
     	    	
     	    	PushFollow(FOLLOW_fieldValue_in_termQuery92);
     	    	fieldValue5 = fieldValue();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldValue5.Tree);
     	    	
@@ -459,11 +458,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "termQuery"
 
-    public class termQuery_return : ParserRuleReturnScope
+    public class termQuery_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -501,11 +500,11 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	PushFollow(FOLLOW_fieldName_in_rangeQuery115);
     	    	fieldName9 = fieldName();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldName9.Tree);
     	    	
@@ -528,7 +527,7 @@ internal class QueryParser : Parser {
     	    		
     	    	PushFollow(FOLLOW_fieldValue_in_rangeQuery133);
     	    	from = fieldValue();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, from.Tree);
     	    	char_literal10=(IToken)Match(input,19,FOLLOW_19_in_rangeQuery135); 
@@ -537,14 +536,14 @@ internal class QueryParser : Parser {
     	    		
     	    	PushFollow(FOLLOW_fieldValue_in_rangeQuery141);
     	    	to = fieldValue();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, to.Tree);
     	    	char_literal12=(IToken)Match(input,20,FOLLOW_20_in_rangeQuery143); 
     	    		char_literal12_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(char_literal12);
     	    		adaptor.AddChild(root_0, char_literal12_tree);
     	    		
-    	    	retval.value = new Syrenor.Search.Queries.Terms.RangeQuery(new Syrenor.Documents.Field.Term((fieldName9 != null ? input.ToString((IToken) fieldName9.Start, (IToken) fieldName9.Stop) : null), this.GetFieldValue((fieldName9 != null ? input.ToString((IToken) fieldName9.Start, (IToken) fieldName9.Stop) : null), this.GetFieldValue((from != null ? input.ToString((IToken) from.Start, (IToken) from.Stop) : null)))), new Syrenor.Documents.Field.Term((fieldName9 != null ? input.ToString((IToken) fieldName9.Start, (IToken) fieldName9.Stop) : null), this.GetFieldValue((fieldName9 != null ? input.ToString((IToken) fieldName9.Start, (IToken) fieldName9.Stop) : null), this.GetFieldValue((to != null ? input.ToString((IToken) to.Start, (IToken) to.Stop) : null)))));
+    	    	retval.value = new Syrenor.Search.RangeQuery(new Syrenor.Search.Term((fieldName9 != null ? input.ToString((IToken) fieldName9.Start, (IToken) fieldName9.Stop) : null), this.GetFieldValue((fieldName9 != null ? input.ToString((IToken) fieldName9.Start, (IToken) fieldName9.Stop) : null), this.GetFieldValue((from != null ? input.ToString((IToken) from.Start, (IToken) from.Stop) : null)))), new Syrenor.Search.Term((fieldName9 != null ? input.ToString((IToken) fieldName9.Start, (IToken) fieldName9.Stop) : null), this.GetFieldValue((fieldName9 != null ? input.ToString((IToken) fieldName9.Start, (IToken) fieldName9.Stop) : null), this.GetFieldValue((to != null ? input.ToString((IToken) to.Start, (IToken) to.Stop) : null)))));
     	    	
     	    }
     	    
@@ -566,11 +565,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "rangeQuery"
 
-    public class rangeQuery_return : ParserRuleReturnScope
+    public class rangeQuery_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -600,11 +599,11 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	PushFollow(FOLLOW_fieldName_in_prefixQuery166);
     	    	fieldName14 = fieldName();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldName14.Tree);
     	    	
@@ -623,11 +622,11 @@ internal class QueryParser : Parser {
     	    	
     	    	PushFollow(FOLLOW_fieldValue_in_prefixQuery174);
     	    	fieldValue15 = fieldValue();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldValue15.Tree);
     	    	
-    	    	retval.value = new Syrenor.Search.Queries.Terms.PrefixQuery(new Syrenor.Documents.Field.Term((fieldName14 != null ? input.ToString((IToken) fieldName14.Start, (IToken) fieldName14.Stop) : null), this.GetFieldValue((fieldName14 != null ? input.ToString((IToken) fieldName14.Start, (IToken) fieldName14.Stop) : null), this.GetFieldValue((fieldValue15 != null ? input.ToString((IToken) fieldValue15.Start, (IToken) fieldValue15.Stop) : null)))));
+    	    	retval.value = new Syrenor.Search.PrefixQuery(new Syrenor.Search.Term((fieldName14 != null ? input.ToString((IToken) fieldName14.Start, (IToken) fieldName14.Stop) : null), this.GetFieldValue((fieldName14 != null ? input.ToString((IToken) fieldName14.Start, (IToken) fieldName14.Stop) : null), this.GetFieldValue((fieldValue15 != null ? input.ToString((IToken) fieldValue15.Start, (IToken) fieldValue15.Stop) : null)))));
     	    	
     	    }
     	    
@@ -649,11 +648,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "prefixQuery"
 
-    public class prefixQuery_return : ParserRuleReturnScope
+    public class prefixQuery_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -683,11 +682,11 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	PushFollow(FOLLOW_fieldName_in_postfixQuery197);
     	    	fieldName17 = fieldName();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldName17.Tree);
     	    	
@@ -706,11 +705,11 @@ internal class QueryParser : Parser {
     	    	
     	    	PushFollow(FOLLOW_fieldValue_in_postfixQuery205);
     	    	fieldValue18 = fieldValue();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldValue18.Tree);
     	    	
-    	    	retval.value = new Syrenor.Search.Queries.Terms.PostfixQuery(new Syrenor.Documents.Field.Term((fieldName17 != null ? input.ToString((IToken) fieldName17.Start, (IToken) fieldName17.Stop) : null), this.GetFieldValue((fieldName17 != null ? input.ToString((IToken) fieldName17.Start, (IToken) fieldName17.Stop) : null), this.GetFieldValue((fieldValue18 != null ? input.ToString((IToken) fieldValue18.Start, (IToken) fieldValue18.Stop) : null)))));
+    	    	retval.value = new Syrenor.Search.PostfixQuery(new Syrenor.Search.Term((fieldName17 != null ? input.ToString((IToken) fieldName17.Start, (IToken) fieldName17.Stop) : null), this.GetFieldValue((fieldName17 != null ? input.ToString((IToken) fieldName17.Start, (IToken) fieldName17.Stop) : null), this.GetFieldValue((fieldValue18 != null ? input.ToString((IToken) fieldValue18.Start, (IToken) fieldValue18.Stop) : null)))));
     	    	
     	    }
     	    
@@ -732,11 +731,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "postfixQuery"
 
-    public class postfixQuery_return : ParserRuleReturnScope
+    public class postfixQuery_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -766,11 +765,11 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	PushFollow(FOLLOW_fieldName_in_wildcardQuery228);
     	    	fieldName20 = fieldName();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldName20.Tree);
     	    	
@@ -789,11 +788,11 @@ internal class QueryParser : Parser {
     	    	
     	    	PushFollow(FOLLOW_fieldValue_in_wildcardQuery236);
     	    	fieldValue21 = fieldValue();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldValue21.Tree);
     	    	
-    	    	retval.value = new Syrenor.Search.Queries.Terms.WildcardQuery(new Syrenor.Documents.Field.Term((fieldName20 != null ? input.ToString((IToken) fieldName20.Start, (IToken) fieldName20.Stop) : null), this.GetFieldValue((fieldName20 != null ? input.ToString((IToken) fieldName20.Start, (IToken) fieldName20.Stop) : null), this.GetFieldValue((fieldValue21 != null ? input.ToString((IToken) fieldValue21.Start, (IToken) fieldValue21.Stop) : null)))));
+    	    	retval.value = new Syrenor.Search.WildcardQuery(new Syrenor.Search.Term((fieldName20 != null ? input.ToString((IToken) fieldName20.Start, (IToken) fieldName20.Stop) : null), this.GetFieldValue((fieldName20 != null ? input.ToString((IToken) fieldName20.Start, (IToken) fieldName20.Stop) : null), this.GetFieldValue((fieldValue21 != null ? input.ToString((IToken) fieldValue21.Start, (IToken) fieldValue21.Stop) : null)))));
     	    	
     	    }
     	    
@@ -815,11 +814,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "wildcardQuery"
 
-    public class wildcardQuery_return : ParserRuleReturnScope
+    public class wildcardQuery_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -849,11 +848,11 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	PushFollow(FOLLOW_fieldName_in_regexQuery259);
     	    	fieldName23 = fieldName();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldName23.Tree);
     	    	
@@ -872,11 +871,11 @@ internal class QueryParser : Parser {
     	    	
     	    	PushFollow(FOLLOW_fieldValue_in_regexQuery267);
     	    	fieldValue24 = fieldValue();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, fieldValue24.Tree);
     	    	
-    	    	retval.value = new Syrenor.Search.Queries.Terms.RegexQuery(new Syrenor.Documents.Field.Term((fieldName23 != null ? input.ToString((IToken) fieldName23.Start, (IToken) fieldName23.Stop) : null), this.GetFieldValue((fieldName23 != null ? input.ToString((IToken) fieldName23.Start, (IToken) fieldName23.Stop) : null), this.GetFieldValue((fieldValue24 != null ? input.ToString((IToken) fieldValue24.Start, (IToken) fieldValue24.Stop) : null)))));
+    	    	retval.value = new Syrenor.Search.RegexQuery(new Syrenor.Search.Term((fieldName23 != null ? input.ToString((IToken) fieldName23.Start, (IToken) fieldName23.Stop) : null), this.GetFieldValue((fieldName23 != null ? input.ToString((IToken) fieldName23.Start, (IToken) fieldName23.Stop) : null), this.GetFieldValue((fieldValue24 != null ? input.ToString((IToken) fieldValue24.Start, (IToken) fieldValue24.Stop) : null)))));
     	    	
     	    }
     	    
@@ -898,11 +897,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "regexQuery"
 
-    public class regexQuery_return : ParserRuleReturnScope
+    public class regexQuery_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -932,11 +931,11 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	PushFollow(FOLLOW_booleanQuery_in_query292);
     	    	b = booleanQuery();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, b.Tree);
     	    	retval.value = (b != null ? b.value : null);
@@ -955,13 +954,13 @@ internal class QueryParser : Parser {
     	    	    
     	    	    PushFollow(FOLLOW_isAnd_in_query297);
     	    	    isAnd25 = isAnd();
-    	    	    state.followingStackPointer--;
+    	    	    state._fsp--;
     	    	    
     	    	    adaptor.AddChild(root_0, isAnd25.Tree);
     	    	    
     	    	    PushFollow(FOLLOW_booleanQuery_in_query303);
     	    	    c = booleanQuery();
-    	    	    state.followingStackPointer--;
+    	    	    state._fsp--;
     	    	    
     	    	    adaptor.AddChild(root_0, c.Tree);
     	    	    
@@ -992,11 +991,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "query"
 
-    public class query_return : ParserRuleReturnScope
+    public class query_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -1024,7 +1023,7 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	int alt4 = 2;
     	    	int LA4_0 = input.LA(1);
@@ -1039,7 +1038,7 @@ internal class QueryParser : Parser {
     	    	        {
     	    	        	PushFollow(FOLLOW_isNot_in_booleanQuery331);
     	    	        	isNot26 = isNot();
-    	    	        	state.followingStackPointer--;
+    	    	        	state._fsp--;
     	    	        	
     	    	        	adaptor.AddChild(root_0, isNot26.Tree);
     	    	        	
@@ -1050,7 +1049,7 @@ internal class QueryParser : Parser {
     	    	
     	    	PushFollow(FOLLOW_commonQuery_in_booleanQuery334);
     	    	commonQuery27 = commonQuery();
-    	    	state.followingStackPointer--;
+    	    	state._fsp--;
     	    	
     	    	adaptor.AddChild(root_0, commonQuery27.Tree);
     	    	if ((isNot26 != null) ? isNot26.value : false) {
@@ -1079,11 +1078,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "booleanQuery"
 
-    public class booleanQuery_return : ParserRuleReturnScope
+    public class booleanQuery_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -1131,11 +1130,11 @@ internal class QueryParser : Parser {
     	        case 1 :
     	            // termQuery
     	            {
-    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	            	
     	            	PushFollow(FOLLOW_termQuery_in_commonQuery355);
     	            	termQuery28 = termQuery();
-    	            	state.followingStackPointer--;
+    	            	state._fsp--;
     	            	
     	            	adaptor.AddChild(root_0, termQuery28.Tree);
     	            	retval.value = (termQuery28 != null ? termQuery28.value : null);
@@ -1145,11 +1144,11 @@ internal class QueryParser : Parser {
     	        case 2 :
     	            // prefixQuery
     	            {
-    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	            	
     	            	PushFollow(FOLLOW_prefixQuery_in_commonQuery362);
     	            	prefixQuery29 = prefixQuery();
-    	            	state.followingStackPointer--;
+    	            	state._fsp--;
     	            	
     	            	adaptor.AddChild(root_0, prefixQuery29.Tree);
     	            	retval.value = (prefixQuery29 != null ? prefixQuery29.value : null);
@@ -1159,11 +1158,11 @@ internal class QueryParser : Parser {
     	        case 3 :
     	            // postfixQuery
     	            {
-    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	            	
     	            	PushFollow(FOLLOW_postfixQuery_in_commonQuery369);
     	            	postfixQuery30 = postfixQuery();
-    	            	state.followingStackPointer--;
+    	            	state._fsp--;
     	            	
     	            	adaptor.AddChild(root_0, postfixQuery30.Tree);
     	            	retval.value = (postfixQuery30 != null ? postfixQuery30.value : null);
@@ -1173,11 +1172,11 @@ internal class QueryParser : Parser {
     	        case 4 :
     	            // wildcardQuery
     	            {
-    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	            	
     	            	PushFollow(FOLLOW_wildcardQuery_in_commonQuery376);
     	            	wildcardQuery31 = wildcardQuery();
-    	            	state.followingStackPointer--;
+    	            	state._fsp--;
     	            	
     	            	adaptor.AddChild(root_0, wildcardQuery31.Tree);
     	            	retval.value = (wildcardQuery31 != null ? wildcardQuery31.value : null);
@@ -1187,11 +1186,11 @@ internal class QueryParser : Parser {
     	        case 5 :
     	            // rangeQuery
     	            {
-    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	            	
     	            	PushFollow(FOLLOW_rangeQuery_in_commonQuery383);
     	            	rangeQuery32 = rangeQuery();
-    	            	state.followingStackPointer--;
+    	            	state._fsp--;
     	            	
     	            	adaptor.AddChild(root_0, rangeQuery32.Tree);
     	            	retval.value = (rangeQuery32 != null ? rangeQuery32.value : null);
@@ -1201,11 +1200,11 @@ internal class QueryParser : Parser {
     	        case 6 :
     	            // regexQuery
     	            {
-    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	            	
     	            	PushFollow(FOLLOW_regexQuery_in_commonQuery390);
     	            	regexQuery33 = regexQuery();
-    	            	state.followingStackPointer--;
+    	            	state._fsp--;
     	            	
     	            	adaptor.AddChild(root_0, regexQuery33.Tree);
     	            	retval.value = (regexQuery33 != null ? regexQuery33.value : null);
@@ -1215,7 +1214,7 @@ internal class QueryParser : Parser {
     	        case 7 :
     	            // '(' query ')'
     	            {
-    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	            	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	            	
     	            	char_literal34=(IToken)Match(input,29,FOLLOW_29_in_commonQuery397); 
     	            		char_literal34_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(char_literal34);
@@ -1223,7 +1222,7 @@ internal class QueryParser : Parser {
     	            		
     	            	PushFollow(FOLLOW_query_in_commonQuery399);
     	            	query35 = query();
-    	            	state.followingStackPointer--;
+    	            	state._fsp--;
     	            	
     	            	adaptor.AddChild(root_0, query35.Tree);
     	            	char_literal36=(IToken)Match(input,30,FOLLOW_30_in_commonQuery401); 
@@ -1254,11 +1253,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "commonQuery"
 
-    public class commonQuery_return : ParserRuleReturnScope
+    public class commonQuery_return : ParserRuleReturnScope<IToken>
     {
-    	public Syrenor.Search.Queries.Query value;
+    	public Syrenor.Search.Query value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -1284,7 +1283,7 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	{
     	    		set37 = (IToken) input.LT(1);
@@ -1329,11 +1328,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "isAnd"
 
-    public class isAnd_return : ParserRuleReturnScope
+    public class isAnd_return : ParserRuleReturnScope<IToken>
     {
     	public bool value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
@@ -1359,7 +1358,7 @@ internal class QueryParser : Parser {
         try 
     	{
     	    {
-    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.GetNilNode();
+    	    	root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
     	    	
     	    	{
     	    		set38 = (IToken) input.LT(1);
@@ -1404,11 +1403,11 @@ internal class QueryParser : Parser {
     }
     // $ANTLR end "isNot"
 
-    public class isNot_return : ParserRuleReturnScope
+    public class isNot_return : ParserRuleReturnScope<IToken>
     {
     	public bool value;
     	private Antlr.Runtime.Tree.CommonTree tree;
-    	override public object Tree
+    	public object Tree
     	{
     		get { return tree; }
     		set { tree = (Antlr.Runtime.Tree.CommonTree) value; }
