@@ -48,6 +48,12 @@ namespace www.galtavia.info
         private System.Windows.Forms.Form frmContainer = new System.Windows.Forms.Form();
 
         /// <summary>
+        /// The converter page, from the XmlJsonConverterUrl setting of the program's config file.
+        /// The page answers this address by redirecting to it with a trailing slash.
+        /// </summary>
+        private static readonly string ConverterUrl = System.Configuration.ConfigurationManager.AppSettings["XmlJsonConverterUrl"] ?? "http://www.utilities-online.info/xmltojson";
+
+        /// <summary>
         /// The browser controls are added to a form that is never shown, so they have a window to
         /// run in without being displayed.
         /// </summary>
@@ -94,9 +100,9 @@ namespace www.galtavia.info
                 // The page is reloaded only when the current address differs from this exact
                 // string, which includes the trailing slash. Once the page is loaded, later calls
                 // skip navigation and wait.
-                if (this.Default.Url == null || this.Default.Url.ToString() != "http://www.utilities-online.info/xmltojson/")
+                if (this.Default.Url == null || this.Default.Url.ToString() != ConverterUrl + "/")
                 {
-                    this.Default.Navigate("http://www.utilities-online.info/xmltojson");
+                    this.Default.Navigate(ConverterUrl);
                     // The call waits here until the page is ready, so the fields below exist
                     // before anyone touches them.
                     this.Default.Ready();
@@ -117,9 +123,9 @@ namespace www.galtavia.info
         {
             lock (this)
             {
-                if (this.Default.Url == null || this.Default.Url.ToString() != "http://www.utilities-online.info/xmltojson/")
+                if (this.Default.Url == null || this.Default.Url.ToString() != ConverterUrl + "/")
                 {
-                    this.Default.Navigate("http://www.utilities-online.info/xmltojson");
+                    this.Default.Navigate(ConverterUrl);
                     this.Default.Ready();
                 }
                 this.Default.SelectSingleNode("#json").Text(json);
