@@ -1,6 +1,5 @@
 namespace Syrenor.Search.Parsers 
 {
-using System;
 using Antlr.Runtime;
 using System.Collections.Generic;
 
@@ -11,7 +10,6 @@ using System.Collections.Generic;
  *  spells them, keywords only as whole words in upper or lower case.
  */
 internal class QueryLexer : Lexer {
-    public const int EOF = -1;
     public const int EN = 4;
     public const int NBR = 5;
     public const int SYMBOL = 6;
@@ -33,24 +31,25 @@ internal class QueryLexer : Lexer {
         }
     }
 
-    public QueryLexer() {}
-
     public QueryLexer(ICharStream input)
-    	: this(input, new RecognizerSharedState()) {
-    }
-
-    public QueryLexer(ICharStream input, RecognizerSharedState state)
-    	: base(input, state) {
+    	: base(input, new RecognizerSharedState()) {
     }
 
     override public string GrammarFileName {
 		get { return "Query.g"; }
     }
 
+    private static bool IsSpace(int c) { return c == ' ' || c == '\t' || c == '\r' || c == '\n'; }
+
+    private static bool IsLetter(int c) { return (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'); }
+
+    private static bool IsDigit(int c) { return c >= '0' && c <= '9'; }
+
     override public void mTokens()
     {
         int c = input.LA(1);
-        if (c == ' ' || c == '\t' || c == '\r' || c == '\n')
+        int type;
+        if (IsSpace(c))
         {
             mWS();
         }
@@ -58,22 +57,17 @@ internal class QueryLexer : Lexer {
         {
             mCRITICAL();
         }
-        else if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z'))
+        else if (IsLetter(c))
         {
             mEN();
         }
-        else if (c >= '0' && c <= '9')
+        else if (IsDigit(c))
         {
             mNBR();
         }
-        else if (literals.ContainsKey(((char)c).ToString()))
-        {
-            state.type = literals[((char)c).ToString()];
-            MatchAny();
-        }
         else
         {
-            state.type = SYMBOL;
+            state.type = literals.TryGetValue(((char)c).ToString(), out type) ? type : SYMBOL;
             MatchAny();
         }
     }
@@ -84,7 +78,7 @@ internal class QueryLexer : Lexer {
         do
         {
             MatchAny();
-        } while (input.LA(1) == ' ' || input.LA(1) == '\t' || input.LA(1) == '\r' || input.LA(1) == '\n');
+        } while (IsSpace(input.LA(1)));
         state.type = WS;
         state.channel = Hidden;
     }
@@ -108,7 +102,7 @@ internal class QueryLexer : Lexer {
         do
         {
             MatchAny();
-        } while ((input.LA(1) >= 'a' && input.LA(1) <= 'z') || (input.LA(1) >= 'A' && input.LA(1) <= 'Z'));
+        } while (IsLetter(input.LA(1)));
 
         int type;
         state.type = literals.TryGetValue(input.Substring(start, CharIndex - start), out type) ? type : EN;
@@ -120,7 +114,7 @@ internal class QueryLexer : Lexer {
         do
         {
             MatchAny();
-        } while (input.LA(1) >= '0' && input.LA(1) <= '9');
+        } while (IsDigit(input.LA(1)));
         state.type = NBR;
     }
 }
