@@ -246,7 +246,7 @@ namespace Syrenor.Collections
 
 					XmlNode ndN = doc.CreateNode(XmlNodeType.Element, "N", "");
 					// Written with the current culture's number format and read back with
-					// int.Parse, so N must be a whole number to reopen.
+					// double.Parse in the same culture.
 					ndN.InnerText = _N.ToString();
 					root.AppendChild(ndN);
 
@@ -276,7 +276,7 @@ namespace Syrenor.Collections
 					doc.LoadXml(xmlstr);
 					// _nextSize is restored here, which lets Insert keep deriving the last
 					// segment's capacity after a reopen.
-					_N = int.Parse(doc.SelectSingleNode("/Zendarel.BHS/N").InnerText);
+					_N = double.Parse(doc.SelectSingleNode("/Zendarel.BHS/N").InnerText);
 					_nextSize = int.Parse(
 						doc.SelectSingleNode("/Zendarel.BHS/NextSize").InnerText);
 				}
@@ -369,8 +369,8 @@ namespace Syrenor.Collections
 			lock (this)
 			{
 				int index;
-				if ((index = Find((string)key)) != -1)
-					m_BHSList[index].Remove((string)key);
+				if ((index = Find(key.ToString())) != -1)
+					m_BHSList[index].Remove(key.ToString());
 				// Set even when the key was not found, so a missing-key Remove still causes the
 				// next Flush to write.
 				_valuesChanged = true;
@@ -405,9 +405,9 @@ namespace Syrenor.Collections
 					int index;
 					// A missing key throws ArgumentNullException although the key itself is not
 					// null.
-					if ((index = Find((string)key)) == -1)
+					if ((index = Find(key.ToString())) == -1)
 						throw new ArgumentNullException("key");
-					object obj = m_BHSList[index][key];
+					object obj = m_BHSList[index][key.ToString()];
 					return obj;
 				}
 			}
@@ -416,9 +416,9 @@ namespace Syrenor.Collections
 				lock (this)
 				{
 					int index;
-					if ((index = Find((string)key)) == -1)
+					if ((index = Find(key.ToString())) == -1)
 						throw new Exception("Set text failed.");
-					m_BHSList[index][key] = value;
+					m_BHSList[index][key.ToString()] = value;
 					_valuesChanged = true;
 				}
 			}

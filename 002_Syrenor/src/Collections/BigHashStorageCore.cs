@@ -147,7 +147,11 @@ namespace Syrenor.Collections
 
 					_Capacity							= (int)(FileHash.Length / ITEMSIZE);
 					if (_Capacity <= 0)
+					{
+						// The streams opened above are closed before the constructor fails.
+						FileHash.Close(); FileKey.Close(); FileValue.Close(); FileMap.Close(); FileInformation.Close();
 						throw new Exception("BigHashStorageCore.Capacity can not be zero.");
+					}
 					SMKey						= new SimpleTag(FileKey);
 					SMValue						= new SimpleTag(FileValue);
 
@@ -178,7 +182,11 @@ namespace Syrenor.Collections
 					_N						= n;
 					_Capacity					= (int)(size * _N);
 					if (_Capacity <= 0)
+					{
+						// The streams opened above are closed before the constructor fails.
+						FileHash.Close(); FileKey.Close(); FileValue.Close(); FileMap.Close(); FileInformation.Close();
 						throw new Exception("BigHashStorageCore.Capacity can not be zero.");
+					}
 
 					FileHash.SetLength(_Capacity * ITEMSIZE);
 					SMKey						= new SimpleTag(FileKey);
@@ -208,6 +216,7 @@ namespace Syrenor.Collections
 						
 						byte[]						nSingle				= new byte[ITEMSIZE];
 						long						nOffset				= 0;
+						int							nFreed				= -1;
 
 						while (true)
 						{
@@ -221,16 +230,16 @@ namespace Syrenor.Collections
 							{
 								if (action == "add")
 								{
-									return nPosOri;
+									return nFreed >= 0 ? nFreed : nPosOri;
 								}
 								else if (action == "seek")
 								{
 									return -1;
 								}
 							}
-							else if (nSingle[ENABLE_FLAG] == 1)
+							else
 							{
-								if (System.BitConverter.ToInt32(nSingle, HASH_A_FLAG) == hashA
+								if (nSingle[ENABLE_FLAG] == 1 && System.BitConverter.ToInt32(nSingle, HASH_A_FLAG) == hashA
 									&& System.BitConverter.ToInt32(nSingle, HASH_B_FLAG) == hashB)
 								{
 									if (action == "add")
@@ -244,13 +253,16 @@ namespace Syrenor.Collections
 								}
 								else
 								{
+									// A removed slot (flag 2) keeps the probe chain going; an add takes the first one.
+									if (nSingle[ENABLE_FLAG] == 2 && nFreed < 0)
+										nFreed								= nPosOri;
 									nPosOri									= (nPosOri + 1) % _Capacity;
 								}
 								if (nPosOri == nPos1)
 									break;
 							}
 						}
-						return -1;
+						return action == "add" ? nFreed : -1;
 					}
 
 				}
@@ -268,6 +280,7 @@ namespace Syrenor.Collections
 						
 						byte[]						nSingle				= new byte[ITEMSIZE];
 						long						nOffset				= 0;
+						int							nFreed				= -1;
 
 						while (true)
 						{
@@ -281,16 +294,16 @@ namespace Syrenor.Collections
 							{
 								if (action == "add")
 								{
-									return nPosOri;
+									return nFreed >= 0 ? nFreed : nPosOri;
 								}
 								else if (action == "seek")
 								{
 									return -1;
 								}
 							}
-							else if (nSingle[ENABLE_FLAG] == 1)
+							else
 							{
-								if (System.BitConverter.ToInt32(nSingle, HASH_A_FLAG) == nA
+								if (nSingle[ENABLE_FLAG] == 1 && System.BitConverter.ToInt32(nSingle, HASH_A_FLAG) == nA
 									&& System.BitConverter.ToInt32(nSingle, HASH_B_FLAG) == nB)
 								{
 									if (action == "add")
@@ -304,13 +317,16 @@ namespace Syrenor.Collections
 								}
 								else
 								{
+									// A removed slot (flag 2) keeps the probe chain going; an add takes the first one.
+									if (nSingle[ENABLE_FLAG] == 2 && nFreed < 0)
+										nFreed								= nPosOri;
 									nPosOri									= (nPosOri + 1) % _Capacity;
 								}
 								if (nPosOri == nPos1)
 									break;
 							}
 						}
-						return -1;
+						return action == "add" ? nFreed : -1;
 					}
 
 				}
@@ -624,7 +640,7 @@ namespace Syrenor.Collections
 					if (nPickItemPos >= 0)
 					{
 						byte[]					nBuf1				= ReadHashItem(nPickItemPos);
-						nBuf1[ENABLE_FLAG]	= 0;
+						nBuf1[ENABLE_FLAG]	= 2;
 						SMValue.Release(BitConverter.ToInt64(nBuf1, VALUE_POINTER_FLAG));
 						SMKey.Release(BitConverter.ToInt64(nBuf1, KEY_POINTER_FLAG));
 						WriteHashItem(nPickItemPos, nBuf1);

@@ -34,7 +34,7 @@ namespace Syrenor.Collections {
                 }
                 // 转入下一个集合
                 m_IDE = m_BHS.m_BHSList[m_Index].GetEnumerator();
-                return m_IDE.MoveNext();
+                return MoveNext();
             }
             // 如果当前枚举还没结束，返回true
             return true;

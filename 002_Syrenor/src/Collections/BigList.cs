@@ -130,7 +130,8 @@ namespace Syrenor.Collections
                 // Only the last bucket is checked against SubSize. Insert and RemoveAt can leave
                 // earlier buckets above or below that size.
                 if (_buckets[_buckets.Count - 1].Count < _subSize) {
-                    result = _buckets[_buckets.Count - 1].Add(value);
+                    // The index in the list is the earlier buckets' items plus the index in the last.
+                    result = Count - _buckets[_buckets.Count - 1].Count + _buckets[_buckets.Count - 1].Add(value);
                 } else {
                     // Existing buckets are flushed before a new folder is started. The folder is
                     // named after the bucket count, which keeps the numbering consecutive for the
@@ -138,8 +139,7 @@ namespace Syrenor.Collections
                     Flush();
                     var dir = _directory.NewDirectory($"{_buckets.Count}.sub");
                     _buckets.Add(new BigListCore(dir, _formatter));
-                    // The new bucket is empty, so this call takes the first branch. The value
-                    // returned is whatever the last bucket's Add returns.
+                    // The new bucket is empty, so this call takes the first branch.
                     result = Add(value);
                 }
             }
@@ -168,9 +168,9 @@ namespace Syrenor.Collections
                 int i = 0;
                 while (true) {
                     if (i >= Count) { result = -1; break; }
-                    // value must not be null. Each step recomputes Count and walks the buckets
+                    // value may be null. Each step recomputes Count and walks the buckets
                     // again, so the search grows faster than the list.
-                    if (value.Equals(this[i])) { result = i; break; }
+                    if (Equals(value, this[i])) { result = i; break; }
                     i++;
                 }
             }
@@ -204,9 +204,12 @@ namespace Syrenor.Collections
 
         public void Remove(object value)
         {
-            // Every bucket is asked to remove the value, not only the first one that holds it.
+            // Only the first bucket that holds the value removes it, so one occurrence goes.
             foreach (var bucket in _buckets) {
-                bucket.Remove(value);
+                if (bucket.Contains(value)) {
+                    bucket.Remove(value);
+                    break;
+                }
             }
         }
 

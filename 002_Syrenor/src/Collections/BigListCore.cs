@@ -189,7 +189,7 @@ namespace Syrenor.Collections
       lock(this)
       {
         for(int vIndex = 0; vIndex < vHead.Count; vIndex++)
-          if(value.Equals(this[vIndex]))
+          if(Equals(value, this[vIndex]))
             return vIndex;
       }
       return -1;

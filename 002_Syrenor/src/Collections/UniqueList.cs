@@ -5,8 +5,8 @@ using System.Reflection;
 namespace Syrenor.Collections {
 
     [Serializable]
-    internal class UniqueList<T> : List<T> {
-        private IDictionary<object, object> m_Dict = new Dictionary<object, object>();
+    // ICollection<T> is declared again so that adds through IList<T>, as Document.Fields makes them, come here.
+    internal class UniqueList<T> : List<T>, ICollection<T> {
 
         public string UniqueField { get; private set; }
 
@@ -21,12 +21,12 @@ namespace Syrenor.Collections {
             lock (this) {
                 PropertyInfo info = typeof(T).GetProperty(UniqueField);
                 object key = info.GetValue(item, null);
-                if (m_Dict.ContainsKey(key)) {
+                // Checked against the items now in the list, so a removal through List<T> leaves no stale key.
+                if (Exists(x => Equals(info.GetValue(x, null), key))) {
                     throw new Exception();
                 }
 
                 base.Add(item);
-                m_Dict.Add(key, null);
             }
         }
 

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Syrenor.IO
@@ -50,6 +52,7 @@ namespace Syrenor.IO
                     {
                         ms.Write(directoryInfoBuf, 0, directoryInfoBuf.Length);
                         BinaryFormatter f = new BinaryFormatter();
+                        f.Binder = new DirectoryInfoBinder();
                         ms.Seek(0, SeekOrigin.Begin);
                         directoryInfo = f.Deserialize(ms) as LogicDirectoryInfo;
                         directoryInfoBuf = null;
@@ -83,6 +86,7 @@ namespace Syrenor.IO
                 {
                     ms.Write(directoryInfoBuf, 0, directoryInfoBuf.Length);
                     BinaryFormatter f = new BinaryFormatter();
+                    f.Binder = new DirectoryInfoBinder();
                     ms.Seek(0, SeekOrigin.Begin);
                     directoryInfo = f.Deserialize(ms) as LogicDirectoryInfo;
                     directoryInfoBuf = null;                    
@@ -149,7 +153,7 @@ namespace Syrenor.IO
 		{
 	     lock(this)
 				{
-					name=name.ToLower();
+					name=name.ToLower().Trim();
 					
 					LogicStreamInfo cells=null;
 					if(directoryInfo.ContainsKey(name))
@@ -248,7 +252,7 @@ namespace Syrenor.IO
 	
 					List<string> result=new List<string>();
 	
-					Regex r=new Regex(searchPattern.Replace(format,"\\w*"),RegexOptions.IgnoreCase|RegexOptions.Compiled);
+					Regex r=new Regex("^"+Regex.Escape(searchPattern).Replace(Regex.Escape(format),".*")+"$",RegexOptions.IgnoreCase|RegexOptions.Compiled);
 					
 					foreach(string s in this.FileNames)
 					{
@@ -269,7 +273,8 @@ namespace Syrenor.IO
 	
 					List<string> result=new List<string>();
 	
-					Regex r=new Regex(searchPattern.Replace(format,"\\w*"),RegexOptions.IgnoreCase|RegexOptions.Compiled);
+					// Directory names are listed with their @ mark, which the pattern need not give.
+					Regex r=new Regex("^@?"+Regex.Escape(searchPattern).Replace(Regex.Escape(format),".*")+"$",RegexOptions.IgnoreCase|RegexOptions.Compiled);
 					foreach(string s in this.DirectoryNames)
 					{
 						if(r.Match(s).Success)
@@ -501,12 +506,53 @@ namespace Syrenor.IO
 
 		private bool checkNameLagel(string name)
 		{
-			return !Regex.Match(name,"\\|/|\\:|\\*|\\?|\\\"|\\<|\\>|\\|").Success;
+			return !Regex.Match(name,"\\\\|/|\\:|\\*|\\?|\\\"|\\<|\\>|\\|").Success;
 		}
 		
 		private bool Verify(Stream stream)
 		{
 			return true;
+		}
+
+		/// <summary>
+		/// The directory block may name only the file table's own types and the generic
+		/// collections of them that it holds; any other type is refused.
+		/// </summary>
+		private sealed class DirectoryInfoBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type=Type.GetType(Assembly.CreateQualifiedName(assemblyName,typeName));
+				if(type==null || !IsAllowed(type))
+				{
+					throw new SerializationException("Type not allowed in a directory block: "+typeName);
+				}
+				return type;
+			}
+
+			private static bool IsAllowed(Type type)
+			{
+				if(type.IsArray)
+				{
+					return IsAllowed(type.GetElementType());
+				}
+				if(type==typeof(LogicDirectoryInfo) || type==typeof(LogicStreamInfo) || type.IsPrimitive || type==typeof(string))
+				{
+					return true;
+				}
+				if(!type.IsGenericType || type.Assembly!=typeof(object).Assembly || type.Namespace!="System.Collections.Generic")
+				{
+					return false;
+				}
+				foreach(Type argument in type.GetGenericArguments())
+				{
+					if(!IsAllowed(argument))
+					{
+						return false;
+					}
+				}
+				return true;
+			}
 		}
 	}
 }

@@ -327,9 +327,13 @@ namespace Syrenor.IO
                             // Cut the space block data :
                             byte[] tData = spaceBlock.GetData(0, (int) tLeftLength);
                             // This path leaves through return once the length is set; the later
-                            // blocks stay in the block list.
+                            // blocks stay in the block list, emptied, so nothing is read past the
+                            // new end.
                             spaceBlock.SetData(tData);
+                            for (int tLater = tSpaceIndex + 1; tLater < this._SL.Count; tLater++)
+                                this._SL[tLater].SetData(new byte[0]);
                             _SI.Length = value;
+                            _SI.Modified = true;
                             return;
                         } // End of 'if' statement.
 

@@ -113,10 +113,11 @@ namespace Syrenor.SpaceManagement
                 {
                     Stream.Seek(Position - Stream.Position, SeekOrigin.Current);
                     Stream.WriteByte(value ? (byte)1 : (byte)0);
+                    // Every write to the head must refresh the checksum, or the next read of this
+                    // block will throw; under the same lock, so no other change to the head falls
+                    // between the write and the checksum.
+                    _updateCrc(Position);
                 }
-                // Every write to the head must refresh the checksum, or the next read of this
-                // block will throw.
-                _updateCrc(Position);
             }
         }
 
@@ -160,8 +161,8 @@ namespace Syrenor.SpaceManagement
                 {
                     Stream.Seek(Position + 9L - Stream.Position, SeekOrigin.Current);
                     Stream.Write(BitConverter.GetBytes(value), 0, 4);
+                    _updateCrc(Position);
                 }
-                _updateCrc(Position);
             }
         }
 

@@ -110,7 +110,7 @@ namespace Syrenor.SpaceManagement
         public override int Read(byte[] buffer, int offset, int count)
         {
             if (_stream.Position + count > _Length)
-                count = (int)(_Length - _stream.Position);
+                count = (int)Math.Max(0L, _Length - _stream.Position);
 
             return _stream.Read(buffer, offset, count);
         }

@@ -47,23 +47,22 @@ namespace Syrenor.SpaceManagement
 
         public bool MoveNext()
         {
-            // Checked before advancing, so the last step may ask for a block at or past the end.
-            if (_currentPos >= _spcMgr.StreamLength)
-                return false;
-
             // The first call starts at 0; later calls jump over the current block.
             if (_current != null)
                 _currentPos += _current.Header.BlockSize;
             else
                 _currentPos = 0L;
 
+            // Checked after advancing, so no block is asked for at or past the end.
+            if (_currentPos >= _spcMgr.StreamLength)
+                return false;
+
             _current = _spcMgr.GetBlock(_currentPos);
             return true;
         }
 
         /// <summary>
-        /// Clears only the current block; _currentPos keeps its value, so MoveNext resumes from
-        /// that position.
+        /// Clears the current block, so MoveNext starts again from position 0.
         /// </summary>
         public void Reset()
         {
