@@ -91,20 +91,20 @@ namespace Syrenor.Documents
             foreach (Field fld in Fields)
             {
                 // An empty cell takes the value as is; a filled cell is joined, so values "a" then
-                // "b" give "a / b". A null Value throws here.
+                // "b" give "a / b". A null Value gives an empty text.
                 if (row[fld.Name] == null)
                 {
-                    row[fld.Name] = fld.Value.ToString();
+                    row[fld.Name] = Convert.ToString(fld.Value);
                     continue;
                 }
                 if (row[fld.Name] == System.DBNull.Value)
                 {
-                    row[fld.Name] = fld.Value.ToString();
+                    row[fld.Name] = Convert.ToString(fld.Value);
                     continue;
                 }
                 if (string.IsNullOrEmpty(row[fld.Name].ToString()))
                 {
-                    row[fld.Name] = fld.Value.ToString();
+                    row[fld.Name] = Convert.ToString(fld.Value);
                     continue;
                 }
                 row[fld.Name] = string.Format("{0} / {1}", row[fld.Name], fld.Value);

@@ -48,12 +48,14 @@ namespace Syrenor.Helpers
 			if (!_dict.ContainsKey(key))
 			{
 				StringBuilder builder = new StringBuilder();
-				// Disposing the reader disposes the cached stream, so the text is cached as well
-				// and the stream should not be read again afterwards.
-				using (StreamReader reader = new StreamReader(GetStream(filename), Encoding.UTF8))
+				// The reader leaves the cached stream open and it is rewound, so GetStream can still
+				// hand it out.
+				Stream stream = GetStream(filename);
+				using (StreamReader reader = new StreamReader(stream, Encoding.UTF8, true, 1024, true))
 				{
 					builder.Append(reader.ReadToEnd());
 				}
+				stream.Position = 0;
 
 				_dict.Add(key, builder.ToString());
 			}
@@ -90,10 +92,12 @@ namespace Syrenor.Helpers
 			if (!_dict.ContainsKey(key))
 			{
 				StringBuilder builder = new StringBuilder();
-				using (StreamReader reader = new StreamReader(GetStream(type, name), encoding))
+				Stream stream = GetStream(type, name);
+				using (StreamReader reader = new StreamReader(stream, encoding, true, 1024, true))
 				{
 					builder.Append(reader.ReadToEnd());
 				}
+				stream.Position = 0;
 
 				_dict.Add(key, builder.ToString());
 			}

@@ -17,7 +17,7 @@ namespace Syrenor.Helpers
         private static Regex m_AnchorRegex = new Regex(@"(?<html><\w+[^>]*href\s*=\s*(\""|\')?(?<url>[^\s\""\'>]+)(\""|\')?[^>]*>(?<title>[^<]+|.*?)?</\w+\s*>)",
             RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
-        private static Regex m_PageExtensionRegex = new Regex(@"\.exml|\.shtml|\.xml|\.html|\.htm|\.aspx|\.asp|\.jsp|\.php|\.cgi|\.eml|\.do|\.xhtml|\.asmx", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static Regex m_PageExtensionRegex = new Regex(@"(\.exml|\.shtml|\.xml|\.html|\.htm|\.aspx|\.asp|\.jsp|\.php|\.cgi|\.eml|\.do|\.xhtml|\.asmx)$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         public static IDictionary<Uri, string> GetLinks(Uri baseUrl, string html)
         {

@@ -117,7 +117,8 @@ namespace Syrenor.Helpers
                     // DateTime (ObjectType + DateTime)
                     stream.WriteByte((byte)ObjectType.DateTime);
                     DateTime time = (DateTime)value;
-                    byte[] buff = BitConverter.GetBytes(time.Ticks);
+                    // ToBinary keeps the Kind; for an unspecified Kind it is the plain ticks.
+                    byte[] buff = BitConverter.GetBytes(time.ToBinary());
                     stream.Write(buff, 0, buff.Length);
                 }
                 else if (value is TimeSpan)
@@ -315,7 +316,7 @@ namespace Syrenor.Helpers
                     result = BitConverter.ToDouble(buff, 0);
                     break;
                 case ObjectType.DateTime:
-                    result = new DateTime(BitConverter.ToInt64(buff, 0));
+                    result = DateTime.FromBinary(BitConverter.ToInt64(buff, 0));
                     break;
                 case ObjectType.TimeSpan:
                     result = new TimeSpan(BitConverter.ToInt64(buff, 0));

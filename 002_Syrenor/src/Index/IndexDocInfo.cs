@@ -17,13 +17,13 @@ namespace Syrenor.Index
         private List<Position> _positions = new List<Position>();
 
         [DataMember]
-        public int DocId { get { return _docId; } }
+        public int DocId { get { return _docId; } private set { _docId = value; } }
 
         [DataMember]
-        public float Boost { get { return _boost; } }
+        public float Boost { get { return _boost; } private set { _boost = value; } }
 
         [DataMember]
-        public List<Position> Positions { get { return _positions; } }
+        public List<Position> Positions { get { return _positions; } private set { _positions = value; } }
 
         public IndexDocInfo(int docId, float boost)
         {

@@ -13,8 +13,8 @@ namespace Syrenor.Index
     internal sealed class Position : IComparable
     {
         /// <summary>
-        /// Fields are set only in the constructor, so a Position never changes once built except
-        /// for HitsCode.
+        /// Fields are set only in the constructor and, through the private setters, by the data
+        /// contract serializer, so a Position never changes once built except for HitsCode.
         /// </summary>
         private int _start;
         private int _length;
@@ -26,28 +26,28 @@ namespace Syrenor.Index
         /// </summary>
         /// <value>The start.</value>
         [DataMember]
-        public int Start { get { return _start; } }
+        public int Start { get { return _start; } private set { _start = value; } }
 
         /// <summary>
         /// Gets the length.
         /// </summary>
         /// <value>The length.</value>
         [DataMember]
-        public int Length { get { return _length; } }
+        public int Length { get { return _length; } private set { _length = value; } }
 
         /// <summary>
         /// Gets the index of the field.
         /// </summary>
         /// <value>The index of the field.</value>
         [DataMember]
-        public int FieldIndex { get { return _fieldIndex; } }
+        public int FieldIndex { get { return _fieldIndex; } private set { _fieldIndex = value; } }
 
         /// <summary>
         /// Gets the offset.
         /// </summary>
         /// <value>The offset.</value>
         [DataMember]
-        public int Offset { get { return _offset; } }
+        public int Offset { get { return _offset; } private set { _offset = value; } }
         
         /// <summary>
         /// Gets or sets the hits code.

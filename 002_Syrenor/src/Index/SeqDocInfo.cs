@@ -18,13 +18,13 @@ namespace Syrenor.Index
         private float _boost = 1.0f;
 
         [DataMember]
-        public object Value { get { return _value; } }
+        public object Value { get { return _value; } private set { _value = value; } }
 
         [DataMember]
-        public int DocId { get { return _docId; } }
+        public int DocId { get { return _docId; } private set { _docId = value; } }
 
         [DataMember]
-        public float Boost { get { return _boost; } }
+        public float Boost { get { return _boost; } private set { _boost = value; } }
 
         public SeqDocInfo(object value)
             : this(value, -1, 1.0f)
@@ -55,8 +55,8 @@ namespace Syrenor.Index
             // An argument that is not a SeqDocInfo becomes null here and fails on the next line.
             SeqDocInfo otherSeqDocInfo = obj as SeqDocInfo;
 
-            //compare by value
-            if(this.Value is IComparable && otherSeqDocInfo.Value is IComparable)
+            //compare by value; the comparer puts a null value first
+            if(this.Value == null || otherSeqDocInfo.Value == null || this.Value is IComparable && otherSeqDocInfo.Value is IComparable)
                 return Comparer.Default.Compare(this.Value, (obj as SeqDocInfo).Value);
 			//default
 			return Comparer.Default.Compare(this.Value.ToString(), otherSeqDocInfo.Value.ToString());

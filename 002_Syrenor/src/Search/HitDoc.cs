@@ -31,6 +31,7 @@ namespace Syrenor.Search
         public int DocId
         {
             get { return _docId; }
+            private set { _docId = value; }
         }
 
         private List<Position> _positions;
@@ -38,6 +39,7 @@ namespace Syrenor.Search
         public List<Position> Positions
         {
             get { return _positions; }
+            private set { _positions = value; }
         }
 
         [DataMember]

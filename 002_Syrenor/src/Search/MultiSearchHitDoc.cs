@@ -16,6 +16,7 @@ namespace Syrenor.Search
         public int IndexId
         {
             get { return _indexId; }
+            private set { _indexId = value; }
         }
 
 

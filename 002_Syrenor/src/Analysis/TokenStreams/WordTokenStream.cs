@@ -112,11 +112,12 @@ namespace Syrenor.Analysis.TokenStreams
 				if (EnableLookbehind)
 				{
 					// With look-behind, the next window starts right after the last word of two or
-					// more characters; with none found, it steps back about half a window.
+					// more characters; with none found, it steps back about half a window, but never
+					// the whole window, so it always moves on.
 					if ((object)lastWordOfMaxLength.Keyword != null)
 						startPos -= startPos + WordMaxLength - lastWordOfMaxLength.Start - lastWordOfMaxLength.Keyword.Length;
 					else
-						startPos -= WordMaxLength / 2 + 1;
+						startPos -= Math.Min(WordMaxLength / 2 + 1, WordMaxLength - 1);
 				}
 				// Without look-behind, windows are adjacent and do not overlap.
 				startPos += WordMaxLength;

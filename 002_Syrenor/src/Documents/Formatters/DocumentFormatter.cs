@@ -19,7 +19,7 @@ namespace Syrenor.Documents.Formatters
         private SerializationBinder _binder;
         private StreamingContext _context;
         [NonSerialized]
-        private SurrogateSelector _selector;
+        private ISurrogateSelector _selector;
 
         #endregion
 
@@ -49,12 +49,23 @@ namespace Syrenor.Documents.Formatters
         public ISurrogateSelector SurrogateSelector
         {
             get { return _selector; }
-            set { _selector = value as SurrogateSelector; }
+            set { _selector = value; }
         }        
 
         #endregion
 
         #region Function Member
+
+        /// <summary>
+        /// Reads until count bytes are in the buffer or the stream ends, as one Read may return
+        /// fewer bytes than asked for.
+        /// </summary>
+        internal static void ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            int done = 0, n;
+            while (done < count && (n = stream.Read(buffer, done, count - done)) > 0)
+                done += n;
+        }
 
         /// <summary>
         /// Deserialize the serialization stream.
@@ -69,9 +80,9 @@ namespace Syrenor.Documents.Formatters
             // One 4-byte buffer is reused for every fixed-size read, so each read must finish with
             // it before the next one overwrites it.
             byte[] buffer = new byte[4];            
-            stream.Read(buffer, 0, 4);
+            ReadFully(stream, buffer, 4);
             doc.Id = BitConverter.ToInt32(buffer, 0);
-            stream.Read(buffer, 0, 4);
+            ReadFully(stream, buffer, 4);
             doc.Boost = BitConverter.ToSingle(buffer, 0);
 
             byte attr;
@@ -85,13 +96,13 @@ namespace Syrenor.Documents.Formatters
             while ((read = stream.ReadByte()) != -1)
             {
                 attr = (byte)read;
-                stream.Read(buffer, 0, 4);
+                ReadFully(stream, buffer, 4);
                 length = BitConverter.ToInt32(buffer, 0);
                 byte[] nameStream = new byte[length];
-                stream.Read(nameStream, 0, nameStream.Length);
+                ReadFully(stream, nameStream, nameStream.Length);
                 name = Encoding.UTF8.GetString(nameStream);
 
-                stream.Read(buffer, 0, 4);
+                ReadFully(stream, buffer, 4);
                 length = BitConverter.ToInt32(buffer, 0);
                 // A zero value length gives a null value, which covers unstored fields and values
                 // that serialized to no bytes.
@@ -99,7 +110,7 @@ namespace Syrenor.Documents.Formatters
                 if (length > 0)
                 {
                     bytes = new byte[length];
-                    stream.Read(bytes, 0, bytes.Length);
+                    ReadFully(stream, bytes, bytes.Length);
 
                     // Decompression happens before conversion because Serialize compresses after
                     // conversion; the two orders must stay mirrored.

@@ -13,8 +13,7 @@ namespace Syrenor.Documents.Formatters
     {
         public string Serialize(params Document[] documents)
         {
-            // Any failure while building the XML is swallowed and an empty string is returned
-            // instead.
+            // Any failure while building the XML is passed on to the caller.
             string xml = "";
             try
             {
@@ -59,6 +58,7 @@ namespace Syrenor.Documents.Formatters
             }
             catch (Exception)
             {
+                throw;
             }
             return xml;
         }
@@ -79,9 +79,8 @@ namespace Syrenor.Documents.Formatters
 
                 foreach (XmlNode fNode in fieldSet)
                 {
-                    // The value is read from a Value attribute, while Serialize writes it as inner
-                    // text, so XML from Serialize throws here on the null attribute.
-                    document.Fields.Add(new Field(fNode.Attributes["Name"].Value, fNode.Attributes["Value"].Value, (FieldAttributes)Enum.Parse(typeof(FieldAttributes), fNode.Attributes["Attribute"].Value)));
+                    // The value is the inner text, as Serialize writes it.
+                    document.Fields.Add(new Field(fNode.Attributes["Name"].Value, fNode.InnerText, (FieldAttributes)Enum.Parse(typeof(FieldAttributes), fNode.Attributes["Attribute"].Value)));
                 }
 
                 documents.Add(document);

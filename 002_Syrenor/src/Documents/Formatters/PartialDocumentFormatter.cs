@@ -22,7 +22,7 @@ namespace Syrenor.Documents.Formatters
         private SerializationBinder _binder;
         private StreamingContext _context;
         [NonSerialized]
-        private SurrogateSelector _selector;
+        private ISurrogateSelector _selector;
 
         #endregion
 
@@ -60,7 +60,7 @@ namespace Syrenor.Documents.Formatters
         public ISurrogateSelector SurrogateSelector
         {
             get { return _selector; }
-            set { _selector = value as SurrogateSelector; }
+            set { _selector = value; }
         }        
 
         #endregion
@@ -78,9 +78,9 @@ namespace Syrenor.Documents.Formatters
             Document doc = new Document();
 
             byte[] buffer = new byte[4];
-            stream.Read(buffer, 0, 4);
+            DocumentFormatter.ReadFully(stream, buffer, 4);
             doc.Id = BitConverter.ToInt32(buffer, 0);
-            stream.Read(buffer, 0, 4);
+            DocumentFormatter.ReadFully(stream, buffer, 4);
             doc.Boost = BitConverter.ToSingle(buffer, 0);
 
             byte attr;
@@ -92,10 +92,10 @@ namespace Syrenor.Documents.Formatters
             while ((read = stream.ReadByte()) != -1)
             {
                 attr = (byte)read;
-                stream.Read(buffer, 0, 4);
+                DocumentFormatter.ReadFully(stream, buffer, 4);
                 length = BitConverter.ToInt32(buffer, 0);
                 byte[] nameStream = new byte[length];
-                stream.Read(nameStream, 0, nameStream.Length);
+                DocumentFormatter.ReadFully(stream, nameStream, nameStream.Length);
                 name = Encoding.UTF8.GetString(nameStream);
                 value = null;
 
@@ -103,7 +103,7 @@ namespace Syrenor.Documents.Formatters
                 // support Seek.
                 if (!_fieldnames.Contains(name))
                 {
-                    stream.Read(buffer, 0, 4);
+                    DocumentFormatter.ReadFully(stream, buffer, 4);
                     length = BitConverter.ToInt32(buffer, 0);
                     // A zero length seeks nowhere, which keeps unstored fields in step too.
                     stream.Seek(length, System.IO.SeekOrigin.Current);
@@ -111,12 +111,12 @@ namespace Syrenor.Documents.Formatters
 
                 else
                 {
-                    stream.Read(buffer, 0, 4);
+                    DocumentFormatter.ReadFully(stream, buffer, 4);
                     length = BitConverter.ToInt32(buffer, 0);
                     if (length > 0)
                     {
                         bytes = new byte[length];
-                        stream.Read(bytes, 0, bytes.Length);
+                        DocumentFormatter.ReadFully(stream, bytes, bytes.Length);
 
                         if ((attr & (byte)FieldAttributes.Compress) == (byte)FieldAttributes.Compress)
                         {

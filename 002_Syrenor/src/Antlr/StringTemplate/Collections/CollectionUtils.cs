@@ -67,7 +67,7 @@ namespace Antlr.StringTemplate.Collections
                         {
                             buffer.Append(", ");
                         }
-                        buffer.AppendFormat("{0}={1}", de.Key.ToString(), de.Value.ToString());
+                        buffer.AppendFormat("{0}={1}", de.Key.ToString(), de.Value == null ? "null" : de.Value.ToString());
                         i++;
                     }
 
