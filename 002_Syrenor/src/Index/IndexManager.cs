@@ -86,13 +86,10 @@ namespace Syrenor.Index
                         {
                             using(ITokenStream tokenStream = Analyzer.GetTokenStream(field))
                             {
-                                if(tokenStream == null)
-                                    continue;
-
                                 //词频量
                                 int frequency = 0;
 
-                                while(tokenStream.Next())
+                                while(tokenStream != null && tokenStream.Next())
                                 {
                                     //构建全局有序关键词列表 和倒排关键词向量
                                     if(!fieldInvertedList.ContainsKey(tokenStream.Current.Keyword))
@@ -167,7 +164,11 @@ namespace Syrenor.Index
 
                         fieldSeqReversedIndex.IncreaseTo(doc.Id + 1);
 
-                        fieldSeqReversedIndex.Set(doc.Id, index);                        
+                        fieldSeqReversedIndex.Set(doc.Id, index);
+
+                        // The entries after the new one moved up one place.
+                        for(int i = index + 1; i < fieldSeqInvertedList.Count; i++)
+                            fieldSeqReversedIndex.Set(fieldSeqInvertedList.Single(i).DocId, i);
                     }
 
                     fieldPosition++;
@@ -227,7 +228,10 @@ namespace Syrenor.Index
         [WebGet(RequestFormat = WebMessageFormat.Json)]
         public void UndeleteAll()
         {
-            Storage.DeletedDocIdSet.Clear();
+            lock(this)
+            {
+                Storage.DeletedDocIdSet.Clear();
+            }
         }
 
         /// <summary>
@@ -344,19 +348,22 @@ namespace Syrenor.Index
         [WebGet(RequestFormat = WebMessageFormat.Json)]
         public List<string> SelectPrefixKeyword(string prefix)
         {
-            int index = BinarySearchHelper.GetItemIndex(Storage.OrderedKeyList.InnerList, prefix);
-
-            List<string> keywords = new List<string>();
-
-            for(int i = index; i < Storage.OrderedKeyList.InnerList.Count; i++)
+            lock(this)
             {
-                if(Storage.OrderedKeyList.InnerList[i].StartsWith(prefix, StringComparison.CurrentCultureIgnoreCase))
-                    keywords.Add(Storage.OrderedKeyList.InnerList[i]);
-                else
-                    break;
-            }
+                int index = BinarySearchHelper.GetItemIndex(Storage.OrderedKeyList.InnerList, prefix);
 
-            return keywords.Distinct().ToList();//对未排序的关键词列表keywords查重，效能更高
+                List<string> keywords = new List<string>();
+
+                for(int i = index; i < Storage.OrderedKeyList.InnerList.Count; i++)
+                {
+                    if(Storage.OrderedKeyList.InnerList[i].StartsWith(prefix, StringComparison.CurrentCultureIgnoreCase))
+                        keywords.Add(Storage.OrderedKeyList.InnerList[i]);
+                    else
+                        break;
+                }
+
+                return keywords.Distinct().ToList();//对未排序的关键词列表keywords查重，效能更高
+            }
         }
 
         /// <summary>
@@ -458,11 +465,14 @@ namespace Syrenor.Index
 
                 string value;
 
+                // * stands for any run of characters and ? for one, over the whole keyword.
+                Regex regex = new Regex("^" + Regex.Escape(wildcard).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
+
                 foreach(string keyword in Storage.OrderedKeyList.InnerList)
                 {
                     value = keyword;
 
-                    if(value.IndexOf(wildcard, StringComparison.CurrentCultureIgnoreCase) != -1)
+                    if(regex.IsMatch(value))
                         keywords.Add(value);
                 }
 
@@ -479,9 +489,13 @@ namespace Syrenor.Index
         [WebGet(RequestFormat = WebMessageFormat.Json)]
         public List<IndexDocInfo> SelectIndex(string fieldName, string keyword)
         {
-            IFieldKeywordIndex index = Storage.FieldIndexCollection.OpenOrCreate(fieldName).OpenOrCreate(keyword);
+            IFieldIndex fieldIndex = Storage.FieldIndexCollection.OpenOrCreate(fieldName);
 
-            return index.Take(0, int.MaxValue).ToList();
+            // An absent keyword gets no entry here, so that Add still lists it as new.
+            if(!fieldIndex.ContainsKey(keyword))
+                return new List<IndexDocInfo>();
+
+            return fieldIndex.OpenOrCreate(keyword).Take(0, int.MaxValue).ToList();
         }
 
         /// <summary>
@@ -513,9 +527,9 @@ namespace Syrenor.Index
         {
             lock(this)
             {
-                IFieldKeywordIndex index = Storage.FieldIndexCollection.OpenOrCreate(fieldName).OpenOrCreate(keyword);
+                IFieldIndex fieldIndex = Storage.FieldIndexCollection.OpenOrCreate(fieldName);
 
-                return index.Count;
+                return fieldIndex.ContainsKey(keyword) ? fieldIndex.OpenOrCreate(keyword).Count : 0;
             }
         }
 
@@ -535,6 +549,9 @@ namespace Syrenor.Index
             {
                 IFieldSeq fieldSequence = Storage.FieldSeqCollection.OpenOrCreate(fieldName);
 
+                if(fieldSequence.Count == 0)
+                    return null;
+
                 SeqDocInfo info = fieldSequence.Single(fieldSequence.Count - 1);
 
                 return info.Value;
@@ -552,6 +569,9 @@ namespace Syrenor.Index
             lock(this)
             {
                 IFieldSeq fieldSequence = Storage.FieldSeqCollection.OpenOrCreate(fieldName);
+
+                if(fieldSequence.Count == 0)
+                    return null;
 
                 SeqDocInfo info = fieldSequence.Single(0);
 

@@ -124,9 +124,9 @@ namespace Syrenor.Search
                     doc = DocCacher.Get(docId);
                     if (doc == null)
                     {
-                        doc = base.SelectDoc(docId, fieldnames);
-                        // The cached document is the one loaded with the requested field names,
-                        // and later calls for the same id reuse it whatever fields they ask for.
+                        doc = base.SelectDoc(docId);
+                        // The whole document is loaded and cached, so later calls for the same id
+                        // find every field they ask for.
                         DocCacher.Add(docId, doc);
                     }
                 }

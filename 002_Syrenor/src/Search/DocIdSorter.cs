@@ -38,7 +38,7 @@ namespace Syrenor.Search
 
         public override bool Equals(object obj)
         {
-            return true;
+            return obj is DocIdSorter && ((DocIdSorter)obj).m_ASC == m_ASC;
         }
 
         public override int GetHashCode()

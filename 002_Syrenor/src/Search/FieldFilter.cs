@@ -64,7 +64,7 @@ namespace Syrenor.Search
                // Both bounds are inclusive. With min 10 and max 20, values 10 and 20 are kept,
                // while 9 and 21 are removed. The comparer follows the current culture, so string
                // bounds compare by culture rules.
-               if (c.Compare(f.Value, _min) < 0)
+               if (c.Compare(f?.Value, _min) < 0)
                {
                    // Removing shifts the later hits down by one. Stepping i back examines the hit
                    // that moved into this slot.
@@ -72,7 +72,7 @@ namespace Syrenor.Search
                    i--;
                    continue;
                }
-               if (c.Compare(f.Value, _max) > 0)
+               if (c.Compare(f?.Value, _max) > 0)
                {
                    hits.HitDocs.RemoveAt(i);
                    i--;

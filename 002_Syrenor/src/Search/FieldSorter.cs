@@ -59,7 +59,7 @@ namespace Syrenor.Search
                 if (field1 != null)
                     fieldVal1 = field1.Value;
                 else
-                    fieldVal1 = m_Searcher.SelectDoc(x).GetField(_fieldname).Value;
+                    fieldVal1 = m_Searcher.SelectDoc(x).GetField(_fieldname)?.Value;
             }
 
             if (fieldVal2 == null)
@@ -68,7 +68,7 @@ namespace Syrenor.Search
                 if (field2 != null)
                     fieldVal2 = field2.Value;
                 else
-                    fieldVal2 = m_Searcher.SelectDoc(y).GetField(_fieldname).Value;
+                    fieldVal2 = m_Searcher.SelectDoc(y).GetField(_fieldname)?.Value;
             }
             
             //升序还是降序
@@ -105,9 +105,9 @@ namespace Syrenor.Search
         public override bool Equals(object obj)
         {            
             FieldSorter comparer = obj as FieldSorter;
-            // Non-short-circuit & evaluates both parts; only direction and field name take part,
-            // not the searcher.
-            return _asc.Equals(comparer._asc) & _fieldname.Equals(comparer._fieldname);
+            // Null or another type is not equal; otherwise non-short-circuit & evaluates both
+            // parts, and only direction and field name take part, not the searcher.
+            return comparer != null && _asc.Equals(comparer._asc) & _fieldname.Equals(comparer._fieldname);
         }
 
         /// <summary>

@@ -87,8 +87,9 @@ namespace Syrenor.Search
         public override bool Equals(object obj)
         {            
             Term term = obj as Term;            
-            // Non-short-circuit & compares both name and value; the value uses its own Equals.
-            return FieldName.Equals(term.FieldName) & Value.Equals(term.Value);
+            // Null or another type is not equal; otherwise non-short-circuit & compares both name
+            // and value, and the value uses its own Equals.
+            return term != null && FieldName.Equals(term.FieldName) & Value.Equals(term.Value);
         }
 
         /// <summary>

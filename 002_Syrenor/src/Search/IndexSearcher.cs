@@ -150,7 +150,7 @@ namespace Syrenor.Search
 
         public virtual Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, IHitsFilter filter, int resultCount)
         {
-            return Search(queryString, analyzer, scorer, filter, null, resultCount);
+            return Search(queryString, analyzer, scorer, filter, new ScoreSorter(), resultCount);
         }
 
         public virtual Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, IHitsFilter filter, IHitsSorter sorter)
@@ -413,6 +413,8 @@ namespace Syrenor.Search
                             results.HitDocs.Insert(insertIndex, hitA);
                         }
                     }
+                    foreach (var hit in results.HitDocs)
+                        hit.Boost *= queryBoost;
                     break;
                 }
                 default: throw new ArgumentException("Unknow operation type.");

@@ -44,8 +44,10 @@ namespace Syrenor.Search
         {
             MultiFilter f = obj as MultiFilter;
 
-            // The loop runs over the other filter's length, so equality is checked position by
-            // position and order matters.
+            if (f == null || f._filters.Length != _filters.Length)
+                return false;
+
+            // Equality is checked position by position, so order matters.
             for (int i = 0; i < f._filters.Length; i++)
             {
                 if (!_filters[i].Equals(f._filters[i]))
@@ -61,13 +63,13 @@ namespace Syrenor.Search
         /// <returns>对象的哈希值</returns>
         public override int GetHashCode()
         {
-            // The last hash is added after the loop, so an empty filter array makes the index -1
-            // and throws.
+            // The last hash is added after the loop, when there is one.
             string str = "ZENDAREL.SEARCH.MULTIFILTER_";
             for (int i = 0; i < _filters.Length - 1; i++)
                 str += _filters[i].GetHashCode();
 
-            str += _filters[_filters.Length - 1].GetHashCode();
+            if (_filters.Length > 0)
+                str += _filters[_filters.Length - 1].GetHashCode();
             return str.GetHashCode();
         }
     }   

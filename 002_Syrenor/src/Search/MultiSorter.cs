@@ -49,9 +49,9 @@ namespace Syrenor.Search
 
 		public override bool Equals(object obj)
 		{
-            if (obj is IHitsSorter[])
+            IHitsSorter[] sorters = obj is MultiSorter ? ((MultiSorter)obj)._sorters : obj as IHitsSorter[];
+            if (sorters != null)
             {
-                IHitsSorter[] sorters = obj as IHitsSorter[];
 
                 if (sorters.Length != _sorters.Length)
                     return false;
@@ -74,7 +74,8 @@ namespace Syrenor.Search
 			{
 				key += _sorters[i].GetHashCode() + "_";
 			}
-			key += _sorters[_sorters.Length-1].GetHashCode();
+			if (_sorters.Length > 0)
+				key += _sorters[_sorters.Length-1].GetHashCode();
 
 			return key.GetHashCode();
 		}

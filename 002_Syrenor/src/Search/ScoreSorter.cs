@@ -41,7 +41,7 @@ namespace Syrenor.Search
     }
     public override bool Equals(object obj)
     {
-      return true;
+      return obj is ScoreSorter && ((ScoreSorter)obj).m_ASC == this.m_ASC;
     }
     public override int GetHashCode()
     {

@@ -153,15 +153,15 @@ namespace Syrenor.Index.Storages
         }
 
         /// <summary>
-        /// The default length adds to start, so start + length overflows int when start &gt; 0;
-        /// callers should pass a length that fits the list.
+        /// Stops at the end of the list; the cast to long keeps start + length from overflowing
+        /// when length defaults to int.MaxValue.
         /// </summary>
         public List<Document> Take(int start = 0, int length = int.MaxValue)
         {
             using (var __scopeMeasure = new Measure())
             {
                 List<Document> tmpList = new List<Document>();
-                for (int i = start; i < start + length; i++)
+                for (int i = start; i < _bigList.Count && i < (long)start + length; i++)
                 {
                     tmpList.Add(_bigList[i] as Document);
                 }

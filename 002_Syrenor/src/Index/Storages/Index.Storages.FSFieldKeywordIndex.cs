@@ -23,8 +23,7 @@ namespace Syrenor.Index.Storages
 
         #region Properties
         /// <summary>
-        /// Add flushes once the buffer exceeds this, so flushed blocks normally hold 1001 entries;
-        /// Take uses this value to skip whole blocks when paging.
+        /// Add flushes once the buffer exceeds this, so flushed blocks normally hold 1001 entries.
         /// </summary>
         private int BufferLimit = 1000;
 
@@ -107,9 +106,9 @@ namespace Syrenor.Index.Storages
         }
 
         /// <summary>
-        /// Returns entries in insertion order, disk blocks first and then the buffer. Blocks judged
-        /// wholly before start are skipped without reading and start is lowered by BufferLimit for
-        /// each; reading stops once enough entries are gathered.
+        /// Returns entries in insertion order, disk blocks first and then the buffer. Blocks wholly
+        /// before start are skipped and start is lowered by their sizes; reading stops once enough
+        /// entries are gathered.
         /// </summary>
         public IList<IndexDocInfo> Take(int start = 0, int length = int.MaxValue)
         {
@@ -126,17 +125,17 @@ namespace Syrenor.Index.Storages
                     for (int i = 0; i < positions.Length; i++)
                     {
                         long p = positions[i];
-                        // Example: with start 2500 the test compares against 1000, 2000, 3000, so
-                        // the first two blocks are skipped and start becomes 500 within the
-                        // remaining list.
-                        if (start > (i + 1) * BufferLimit)
-                        {
-                            start -= BufferLimit;
-                            continue;
-                        }
 
                         byte[] bytes = ExtDataStorage.GetBlock(p).GetData();
                         List<IndexDocInfo> blockDocList = ObjectConverter.BytesToDocList(bytes, dif);
+                        // A block wholly before start is skipped by its own size, which is 1001
+                        // after Add and may be less after Save, and start becomes relative to the
+                        // blocks kept.
+                        if (start >= blockDocList.Count)
+                        {
+                            start -= blockDocList.Count;
+                            continue;
+                        }
                         allDocList.AddRange(blockDocList);
                         // The cast to long keeps start + length from overflowing when length
                         // defaults to int.MaxValue.

@@ -83,9 +83,12 @@ namespace Syrenor.Search.Caches
         {
             get 
             {
-                // Returns a copy, so callers can iterate while the sweep threads change the
-                // buffer.
-                return new List<TKey>(buffer.Keys); 
+                // Returns a copy, taken under the lock, so callers can iterate while the sweep
+                // threads change the buffer.
+                lock (this)
+                {
+                    return new List<TKey>(buffer.Keys);
+                }
             }
         }
 
