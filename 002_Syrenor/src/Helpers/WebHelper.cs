@@ -84,7 +84,7 @@ namespace Syrenor.Helpers
 				string lastUri = default(string);
 				
 				//响应是否仍在本站点
-				if (response.ResponseUri.Host.Equals(request.Address.Host, StringComparison.CurrentCultureIgnoreCase))
+				if (response.ResponseUri.Host.Equals(request.RequestUri.Host, StringComparison.CurrentCultureIgnoreCase))
 				{
 					//创建本站点正则表达式
 					regex = new Regex(string.Format(@"http://{0}/?#*", response.ResponseUri.Host), RegexOptions.IgnoreCase | RegexOptions.Compiled);
@@ -113,6 +113,7 @@ namespace Syrenor.Helpers
 
 					//创建编码
 					Encoding encoding = default(Encoding);
+					Decoder decoder = null;
 
 					//循环读取数据
 					while (true)
@@ -125,8 +126,13 @@ namespace Syrenor.Helpers
 						// The encoding is taken from the first chunk only, at most 1024 bytes, and
 						// reused for every later chunk.
 						if (encoding == null)
+						{
 							encoding = EncodingHelper.GetEncoding(buffer, n);
-						result.Append(encoding.GetString(buffer, 0, n));
+							decoder = encoding.GetDecoder();
+						}
+						// The decoder keeps a character split between two reads for the next one.
+						char[] chars = new char[encoding.GetMaxCharCount(n)];
+						result.Append(chars, 0, decoder.GetChars(buffer, 0, n, chars, 0));
 						// The cap counts raw response bytes, not characters. The result can go
 						// over maxSize*1024 by up to one 1023-byte chunk, since the check runs
 						// after appending.
@@ -219,7 +225,7 @@ namespace Syrenor.Helpers
 				string lastUri = default(string);
 
 				//响应是否仍在本站点
-				if (response.ResponseUri.Host.Equals(request.Address.Host, StringComparison.CurrentCultureIgnoreCase))
+				if (response.ResponseUri.Host.Equals(request.RequestUri.Host, StringComparison.CurrentCultureIgnoreCase))
 				{
 					//创建本站点正则表达式
 					regex = new Regex(string.Format(@"http://{0}/?#*", response.ResponseUri.Host), RegexOptions.IgnoreCase | RegexOptions.Compiled);
@@ -249,6 +255,7 @@ namespace Syrenor.Helpers
 
 					//创建初始化编码变量
 					Encoding encoding = null;
+					Decoder decoder = null;
 
 					//循环读取数据
 					while (true)
@@ -261,7 +268,10 @@ namespace Syrenor.Helpers
 
 						//获取网页编码
 						if (encoding == null)
+						{
 							encoding = EncodingHelper.GetEncoding(buffer, n);
+							decoder = encoding.GetDecoder();
+						}
 
 						//创建读取缓冲区
 						write = buffer;
@@ -269,9 +279,10 @@ namespace Syrenor.Helpers
 						//写入数据缓冲区为非UTF-8格式
 						if (encoding != Encoding.UTF8)
 						{
-							// Encoding.Convert returns a new array, so write no longer aliases
-							// buffer. The loop can keep reading into buffer.
-							write = Encoding.Convert(encoding, Encoding.UTF8, buffer, 0, n);
+							// The decoder keeps a character split between two reads for the next one, and
+							// the new array from GetBytes no longer aliases buffer.
+							char[] chars = new char[encoding.GetMaxCharCount(n)];
+							write = Encoding.UTF8.GetBytes(chars, 0, decoder.GetChars(buffer, 0, n, chars, 0));
 							// From here on n is the converted UTF-8 length. For example, 1024
 							// bytes of a two-byte encoding holding 512 CJK characters become about
 							// 1536 bytes.

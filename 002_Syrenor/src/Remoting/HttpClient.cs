@@ -13,10 +13,10 @@ namespace Syrenor.Remoting {
         public HttpClient(string ip, int port, string objectUri, bool enableSecurity, int timeout = 10000) {
             BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
             BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
-            serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+            serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
             IDictionary props = new Hashtable();
             props["port"] = 0;
-            props["typeFilterLevel"] = TypeFilterLevel.Full;
+            props["typeFilterLevel"] = TypeFilterLevel.Low;
             props["timeout"] = timeout;
             IChannel channel = ChannelServices.GetChannel("http");
             if (channel == null) {
@@ -28,10 +28,10 @@ namespace Syrenor.Remoting {
         public HttpClient(string endPoint, string objectUri, bool enableSecurity, int timeout = 10000) {
             BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
             BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
-            serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+            serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
             IDictionary props = new Hashtable();
             props["port"] = 0;
-            props["typeFilterLevel"] = TypeFilterLevel.Full;
+            props["typeFilterLevel"] = TypeFilterLevel.Low;
             props["timeout"] = timeout;
             IChannel channel = ChannelServices.GetChannel("http");
             if (channel == null) {

@@ -23,11 +23,13 @@ namespace Syrenor.Remoting {
                     throw new Exception("Tcp server is already started, please stop it first.");
                 }
                 IChannel channel = ChannelServices.GetChannel("tcp");
-                if (channel == null) {
-                    s_IChannel = new TcpChannel(port);
-                    // 注册Tcp channel
-                    ChannelServices.RegisterChannel(s_IChannel, enableSecurity);
+                if (channel != null) {
+                    // A client's channel on port 0 holds the name; the server's channel, which sends as well, takes its place.
+                    ChannelServices.UnregisterChannel(channel);
                 }
+                s_IChannel = new TcpChannel(port);
+                // 注册Tcp channel
+                ChannelServices.RegisterChannel(s_IChannel, enableSecurity);
             }
         }
 

@@ -30,15 +30,17 @@ namespace Syrenor.Remoting {
                     throw new Exception("Tcp server is already started, please stop it first.");
                 }
                 IChannel channel = ChannelServices.GetChannel("tcp");
-                if (channel == null) {
-                    BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
-                    BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
-                    serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
-                    IDictionary props = new Hashtable();
-                    props["port"] = port;
-                    s_IChannel = new TcpChannel(props, clientProvider, serverProvider);
-                    ChannelServices.RegisterChannel(s_IChannel, enableSecurity);
+                if (channel != null) {
+                    // A client's channel on port 0 holds the name; the server's channel, which sends as well, takes its place.
+                    ChannelServices.UnregisterChannel(channel);
                 }
+                BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+                BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
+                serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
+                IDictionary props = new Hashtable();
+                props["port"] = port;
+                s_IChannel = new TcpChannel(props, clientProvider, serverProvider);
+                ChannelServices.RegisterChannel(s_IChannel, enableSecurity);
             }
         }
 
