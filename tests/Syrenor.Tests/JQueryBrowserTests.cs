@@ -47,7 +47,11 @@ namespace Syrenor.Tests
         {
             using (JQueryBrowser browser = new JQueryBrowser())
             {
+                List<Exception> errors = new List<Exception>();
+                browser.OnError += (sender, e) => errors.Add(e.Error);
+
                 Assert.Null(browser.SelectSingleNode(""));
+                Assert.Empty(errors);
             }
         }
 

@@ -97,9 +97,10 @@ namespace Syrenor.Spider.Controls
                 element = element.OffsetParent;
             }
 
-            // Each call adds another handler; one click removes only one of them, so repeated
-            // highlights leave extra handlers attached.
-            this.Element.Click += new HtmlElementEventHandler(Element_Click);
+            // At most one handler is attached, and only while the element is highlighted.
+            this.Element.Click -= new HtmlElementEventHandler(Element_Click);
+            if (enabled)
+                this.Element.Click += new HtmlElementEventHandler(Element_Click);
 
             // Tags not listed are shifted up 4, left 2 and widened by 4 pixels, e.g. a span at
             // 100,50 of width 30 gets a frame at top 96, left 48, width 34.

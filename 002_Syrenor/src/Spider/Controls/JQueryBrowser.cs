@@ -330,6 +330,11 @@ namespace Syrenor.Spider.Controls
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                // Disposing the timer stops the idle ticks on this control.
+                m_TimerIdle.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -749,7 +754,7 @@ namespace Syrenor.Spider.Controls
                 // Marking the browser Running here restarts the idle clock, so any selection
                 // counts as activity.
                 State = BrowserState.Running;
-                Object oh = HtmlHelper.Select(Document, String.Format("{0}('{1}')", HtmlHelper.m_JQueryNoConflict, jQueryExpression));
+                Object oh = HtmlHelper.Select(Document, String.Format("{0}('{1}')", HtmlHelper.m_JQueryNoConflict, JQueryContext.EscapeScriptString(jQueryExpression)));
                 if (oh != null)
                 {
                     // The result is a script object reached through late binding, so length is
@@ -771,7 +776,7 @@ namespace Syrenor.Spider.Controls
                     // "div.item:eq(0)", "div.item:eq(1)" and "div.item:eq(2)".
                     for (int i = 0; i < iLength; i++)
                     {
-                        String newJQuery = String.Format("{0}('{1}:eq({2})')", HtmlHelper.m_JQueryNoConflict, jQueryExpression, i);
+                        String newJQuery = String.Format("{0}('{1}:eq({2})')", HtmlHelper.m_JQueryNoConflict, JQueryContext.EscapeScriptString(jQueryExpression), i);
                         Object context = HtmlHelper.Select(Document, newJQuery);
                         JQueryContext jqc = new JQueryContext(this, jQueryExpression, newJQuery, context, null);
                         jqc.SelectionNotFound += new SelectionNotFoundEventHandler(jc_SelectionNotFound);
@@ -832,7 +837,7 @@ namespace Syrenor.Spider.Controls
                     }
                 }
 
-                WriteLog("SelectSingleNode = {0} => {1}", newContext.IsEmpty() ? 0 : 1, jQueryExpression);
+                WriteLog("SelectSingleNode = {0} => {1}", newContext == null || newContext.IsEmpty() ? 0 : 1, jQueryExpression);
             }
             catch (Exception error)
             {

@@ -128,7 +128,7 @@ namespace Syrenor.Spider.Controls
             return !IsEmpty();
         }
 
-        private static string EscapeScriptString(string value)
+        internal static string EscapeScriptString(string value)
         {
             if (string.IsNullOrEmpty(value))
             {
@@ -171,9 +171,9 @@ namespace Syrenor.Spider.Controls
             {
                 // Each item is addressed by its index in the script. With JQueryScript "$('div')",
                 // expression "a" and index 2, the SelectNodes format gives
-                // "$('div').find('a:eq(2)')". Each child keeps this script and its own selected
+                // "$('div').find('a').eq(2)". Each child keeps this script and its own selected
                 // object.
-                string script = string.Format(itemFormat, JQueryScript, jQueryExpression, index);
+                string script = string.Format(itemFormat, JQueryScript, EscapeScriptString(jQueryExpression), index);
                 object item = HtmlHelper.Select(Browser.Document, script);
                 JQueryContext child = new JQueryContext(Browser, jQueryExpression, script, item, this);
                 child.SelectionNotFound += new SelectionNotFoundEventHandler(ChildSelectionNotFound);
@@ -192,8 +192,10 @@ namespace Syrenor.Spider.Controls
                 return result;
             }
 
-            object selection = HtmlHelper.Select(Browser.Document, string.Format("{0}.is('{1}')", JQueryScript, jQueryExpression));
-            AddItems(result, selection, "{0}.is('{1}').eq({2})", jQueryExpression);
+            // filter keeps the elements of this selection that match, where is would give a
+            // boolean with no items.
+            object selection = HtmlHelper.Select(Browser.Document, string.Format("{0}.filter('{1}')", JQueryScript, EscapeScriptString(jQueryExpression)));
+            AddItems(result, selection, "{0}.filter('{1}').eq({2})", jQueryExpression);
             return result;
         }
 
@@ -206,7 +208,7 @@ namespace Syrenor.Spider.Controls
                 return result;
             }
 
-            object selection = HtmlHelper.Select(Browser.Document, string.Format("{0}.nextUntil('{1}')", JQueryScript, jQueryExpression));
+            object selection = HtmlHelper.Select(Browser.Document, string.Format("{0}.nextUntil('{1}')", JQueryScript, EscapeScriptString(jQueryExpression)));
             if (selection == null)
             {
                 return result;
@@ -225,7 +227,7 @@ namespace Syrenor.Spider.Controls
                 return result;
             }
 
-            object selection = HtmlHelper.Select(Browser.Document, string.Format("{0}.nextAll('{1}')", JQueryScript, jQueryExpression));
+            object selection = HtmlHelper.Select(Browser.Document, string.Format("{0}.nextAll('{1}')", JQueryScript, EscapeScriptString(jQueryExpression)));
             if (selection == null)
             {
                 return result;
@@ -297,13 +299,13 @@ namespace Syrenor.Spider.Controls
                 return result;
             }
 
-            object selection = HtmlHelper.Select(Browser.Document, string.Format("{0}.find('{1}')", JQueryScript, jQueryExpression));
+            object selection = HtmlHelper.Select(Browser.Document, string.Format("{0}.find('{1}')", JQueryScript, EscapeScriptString(jQueryExpression)));
             if (selection == null)
             {
                 return result;
             }
 
-            AddItems(result, selection, "{0}.find('{1}:eq({2})')", jQueryExpression);
+            AddItems(result, selection, "{0}.find('{1}').eq({2})", jQueryExpression);
             return result;
         }
 
@@ -753,7 +755,8 @@ namespace Syrenor.Spider.Controls
                 object value;
                 if (JQueryObj != null)
                 {
-                    value = JQueryObj.GetType().InvokeMember("outerHTML", BindingFlags.GetProperty, null, JQueryObj, new object[0]);
+                    // The held object is a jQuery selection, so the element's outerHTML is read through prop.
+                    value = JQueryObj.GetType().InvokeMember("prop", BindingFlags.InvokeMethod, null, JQueryObj, new object[] { "outerHTML" });
                 }
                 else
                 {
@@ -798,7 +801,7 @@ namespace Syrenor.Spider.Controls
 
                 // The new context keeps both the contents script and the object evaluated now, so
                 // later calls use the object.
-                return new JQueryContext(Browser, string.Format("{0}.cotnents()", JQueryExpression), script, contents, this);
+                return new JQueryContext(Browser, string.Format("{0}.contents()", JQueryExpression), script, contents, this);
             }
             catch (Exception ex)
             {
@@ -809,7 +812,8 @@ namespace Syrenor.Spider.Controls
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Built from the script, which Equals compares, so equal contexts hash alike.
+            return JQueryScript == null ? 0 : JQueryScript.GetHashCode();
         }
 
         /// <summary>
@@ -830,7 +834,7 @@ namespace Syrenor.Spider.Controls
                 return false;
             }
 
-            if (!(Browser.Document == other.Browser.Document))
+            if (Browser != null && !(Browser.Document == other.Browser.Document))
             {
                 return false;
             }
@@ -853,8 +857,8 @@ namespace Syrenor.Spider.Controls
         }
 
         /// <summary>
-        /// The target directory is created first so the download has somewhere to write. Any
-        /// exception is ignored, so callers get no signal when the download fails.
+        /// The target directory is created first so the download has somewhere to write. A failure
+        /// is passed on to the caller.
         /// </summary>
         public static void Download(string url, string filename)
         {
@@ -873,6 +877,7 @@ namespace Syrenor.Spider.Controls
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }

@@ -79,15 +79,15 @@ namespace www.galtavia.info
         {
             try
             {
+                // Cancelling first stops the separate window from opening even when the link
+                // below cannot be followed; the link target, if any, is then loaded here.
+                e.Cancel = true;
                 var browser = (Syrenor.Spider.Controls.JQueryBrowser)sender;
                 var url = browser.Document.ActiveElement.GetAttribute("href");
                 if (!String.IsNullOrEmpty(url))
                 {
                     browser.Url = new Uri(url);
                 }
-                // Cancelling stops the separate window from opening; the link target, if any, has
-                // already been loaded here.
-                e.Cancel = true;
             }
             catch (Exception) { }
         }
@@ -256,8 +256,8 @@ namespace www.galtavia.info
             while (this.TabPages.Count > 1)
             {
                 this.TabPages.RemoveAt(1);
+                this.m_Keys.RemoveAt(1);
             }
-            this.m_Keys.Clear();
         }
 
     }
