@@ -30,7 +30,7 @@ namespace Syrenor.Helpers
                 throw new ArgumentOutOfRangeException(nameof(length), "ArgumentOutOfRange_NeedNonNegNum");
             // The range index..index+length-1 must lie inside the list. For example, Count 5 with
             // index 3 allows a length of at most 2.
-            if (list.Count - (index - 0) < length)
+            if (list.Count - index < length)
                 throw new ArgumentException("Argument_InvalidOffLen");
 
             // The null comparer is swapped for Comparer.Default inside the lock, after the bounds
@@ -39,17 +39,17 @@ namespace Syrenor.Helpers
             {
                 if (comparer == null)
                     comparer = Comparer.Default;
-                var key = index;
+                var low = index;
                 var high = index + length - 1;
-                var num3 = key;
-                while (key <= high)
+                var mid = low;
+                while (low <= high)
                 {
                     // Using GetMidpoint keeps low+hi from overflowing on large indices.
-                    num3 = GetMidpoint(key, high);
-                    int num = 0;
+                    mid = GetMidpoint(low, high);
+                    int compared = 0;
                     try
                     {
-                        num = comparer.Compare(list[num3], value);
+                        compared = comparer.Compare(list[mid], value);
                     }
                     catch (Exception exception)
                     {
@@ -57,18 +57,18 @@ namespace Syrenor.Helpers
                         // with the original as the inner exception.
                         throw new InvalidOperationException("InvalidOperation_IComparerFailed", exception);
                     }
-                    if (num == 0)
-                        return num3;
-                    if (num < 0)
-                        key = num3 + 1;
+                    if (compared == 0)
+                        return mid;
+                    if (compared < 0)
+                        low = mid + 1;
                     else
-                        high = num3 - 1;
-                    // The loop ends with num3 at the insertion point, unlike Search. For [1,3,5]
-                    // and 4, the steps are mid 1 (3<4, key 2), then mid 2 (5>4, high 1), so it
+                        high = mid - 1;
+                    // The loop ends with mid at the insertion point, unlike Search. For [1,3,5]
+                    // and 4, the steps are mid 1 (3<4, low 2), then mid 2 (5>4, high 1), so it
                     // returns 2.
-                    num3 = key;
+                    mid = low;
                 }
-                return num3;
+                return mid;
             }
         }
 
@@ -90,35 +90,35 @@ namespace Syrenor.Helpers
             {
                 if (comparer == null)
                     comparer = Comparer.Default;
-                var num = GetItemIndex(list, index, length, value, comparer);
+                var hit = GetItemIndex(list, index, length, value, comparer);
 
                 //find lower bound
-                var num2 = num - 1;
-                object obj2;
+                var first = hit - 1;
+                object item;
                 // This walks left while items still compare equal, stopping at index 0.
-                while (num2 >= 0)
+                while (first >= 0)
                 {
-                    obj2 = list[num2];
-                    if (comparer.Compare(obj2, value) != 0)
+                    item = list[first];
+                    if (comparer.Compare(item, value) != 0)
                         break;
-                    num2--;
+                    first--;
                 }
 
                 //find upper bound
-                var num3 = num;
+                var last = hit;
                 // This walks right from the hit, stopping at list.Count.
-                while (num3 < list.Count)
+                while (last < list.Count)
                 {
-                    obj2 = list[num3];
-                    if (comparer.Compare(obj2, value) != 0)
+                    item = list[last];
+                    if (comparer.Compare(item, value) != 0)
                         break;
-                    num3++;
+                    last++;
                 }
 
                 // The result is {first, last}, both inclusive. When value is absent, both walks
                 // stop at once and the result is {p, p-1} for insertion point p. For example,
                 // [1,3,5] and 4 give {2, 1}, with first greater than last.
-                return new[] { num2 + 1, num3 - 1 };
+                return new[] { first + 1, last - 1 };
             }
         }
 
@@ -138,38 +138,38 @@ namespace Syrenor.Helpers
                 throw new ArgumentOutOfRangeException(nameof(index), "ArgumentOutOfRange_NeedNonNegNum");
             if (length < 0)
                 throw new ArgumentOutOfRangeException(nameof(length), "ArgumentOutOfRange_NeedNonNegNum");
-            if (list.Count - (index - 0) < length)
+            if (list.Count - index < length)
                 throw new ArgumentException("Argument_InvalidOffLen");
 
             lock (list)
             {
                 if (comparer == null)
                     comparer = Comparer.Default;
-                int num = 0;
-                var num2 = index;
+                int compared = 0;
+                var low = index;
                 var high = index + length - 1;
-                var num4 = num2;
-                while (num2 <= high)
+                var mid = low;
+                while (low <= high)
                 {
-                    num4 = GetMidpoint(num2, high);
+                    mid = GetMidpoint(low, high);
                     try
                     {
-                        num = comparer.Compare(list[num4], value);
+                        compared = comparer.Compare(list[mid], value);
                     }
                     catch (Exception exception)
                     {
                         throw new InvalidOperationException("InvalidOperation_IComparerFailed", exception);
                     }
-                    if (num == 0)
-                        return num4;
-                    if (num < 0)
-                        num2 = num4 + 1;
+                    if (compared == 0)
+                        return mid;
+                    if (compared < 0)
+                        low = mid + 1;
                     else
-                        high = num4 - 1;
+                        high = mid - 1;
                 }
                 // A miss returns the bitwise complement of the insertion point, which is always
                 // negative. For [1,3,5] and 4 the result is ~2, which is -3.
-                return ~num2;
+                return ~low;
             }
         }
 

@@ -26,15 +26,15 @@ namespace Syrenor.Search
       [WebGet(RequestFormat=WebMessageFormat.Json)]
       get
       {
-        int num = 0;
+        int count = 0;
         foreach (ISearcher searcher in this.searchers)
-          num += searcher.DocCount;
-        return num;
+          count += searcher.DocCount;
+        return count;
       }
     }
     public MultiSearcher(ISearcher[] searchers)
     {
-      this.searchers = new List<ISearcher>((IEnumerable<ISearcher>) searchers);
+      this.searchers = new List<ISearcher>(searchers);
       // Sort uses each element's CompareTo; for MultiSearcher elements that puts the largest
       // DocCount first.
       this.searchers.Sort();
@@ -52,7 +52,7 @@ namespace Syrenor.Search
     }
     public Hits Search(Query query, int resultCount)
     {
-      return this.Search(query, (IHitsScorer) new DefaultScorer(), (IHitsFilter) null, (IHitsSorter) new ScoreSorter(), resultCount);
+      return this.Search(query, new DefaultScorer(), null, new ScoreSorter(), resultCount);
     }
     public Hits Search(Query query, IHitsScorer scorer)
     {
@@ -60,7 +60,7 @@ namespace Syrenor.Search
     }
     public Hits Search(Query query, IHitsScorer scorer, int resultCount)
     {
-      return this.Search(query, scorer, (IHitsFilter) null, (IHitsSorter) new ScoreSorter(), resultCount);
+      return this.Search(query, scorer, null, new ScoreSorter(), resultCount);
     }
     public Hits Search(Query query, IHitsScorer scorer, IHitsFilter filter)
     {
@@ -68,7 +68,7 @@ namespace Syrenor.Search
     }
     public Hits Search(Query query, IHitsScorer scorer, IHitsFilter filter, int resultCount)
     {
-      return this.Search(query, scorer, filter, (IHitsSorter) new ScoreSorter(), resultCount);
+      return this.Search(query, scorer, filter, new ScoreSorter(), resultCount);
     }
     public Hits Search(Query query, IHitsScorer scorer, IHitsFilter filter, IHitsSorter sorter)
     {
@@ -81,17 +81,13 @@ namespace Syrenor.Search
       {
         // Each child gets only the query and scorer; filtering, sorting and trimming run once on
         // the merged set.
-        Hits hits1 = this.searchers[index].Search(query, scorer);
-        hits.OriginalCount += hits1.OriginalCount;
-        hits.SearchTime += hits1.SearchTime;
-        using (List<HitDoc>.Enumerator enumerator = hits1.HitDocs.GetEnumerator())
+        Hits childHits = this.searchers[index].Search(query, scorer);
+        hits.OriginalCount += childHits.OriginalCount;
+        hits.SearchTime += childHits.SearchTime;
+        foreach (HitDoc hitDoc in childHits.HitDocs)
         {
-          while (enumerator.MoveNext())
-          {
-            HitDoc current = enumerator.Current;
-            // The loop index is the position that SelectDoc(HitDoc) uses to find the owning child.
-            hits.HitDocs.Add((HitDoc) new MultiSearchHitDoc(index, current));
-          }
+          // The loop index is the position that SelectDoc(HitDoc) uses to find the owning child.
+          hits.HitDocs.Add(new MultiSearchHitDoc(index, hitDoc));
         }
       }
       if (filter != null)
@@ -107,20 +103,20 @@ namespace Syrenor.Search
     [WebGet(RequestFormat=WebMessageFormat.Json)]
     public Hits Search(string queryString)
     {
-      return this.Search(queryString, (IAnalyzer) null);
+      return this.Search(queryString, null);
     }
     public Hits Search(string queryString, IAnalyzer analyzer)
     {
       // A null sorter leaves the hits in child order, then in each child's own order.
-      return this.Search(queryString, analyzer, (IHitsScorer) null);
+      return this.Search(queryString, analyzer, null);
     }
     public Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, IHitsFilter filter)
     {
-      return this.Search(queryString, analyzer, scorer, filter, (IHitsSorter) null);
+      return this.Search(queryString, analyzer, scorer, filter, null);
     }
     public Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, IHitsFilter filter, int resultCount)
     {
-      return this.Search(queryString, analyzer, scorer, filter, (IHitsSorter) null, resultCount);
+      return this.Search(queryString, analyzer, scorer, filter, null, resultCount);
     }
     public Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, IHitsFilter filter, IHitsSorter sorter)
     {
@@ -130,9 +126,9 @@ namespace Syrenor.Search
     public Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, IHitsFilter filter, IHitsSorter sorter, int resultCount)
     {
       ANTLRStringStream input = new ANTLRStringStream(queryString);
-      QueryLexer queryLexer = new QueryLexer((ICharStream) input);
-      CommonTokenStream tokens = new CommonTokenStream((ITokenSource) queryLexer);
-      QueryParser queryParser = new QueryParser((Antlr.Runtime.ITokenStream) tokens);
+      QueryLexer queryLexer = new QueryLexer(input);
+      CommonTokenStream tokens = new CommonTokenStream(queryLexer);
+      QueryParser queryParser = new QueryParser(tokens);
       // The parser reads a sample document from the first child, so an empty searcher list throws
       // here.
       queryParser.SampleDoc = this.SelectDoc();
@@ -141,15 +137,15 @@ namespace Syrenor.Search
     }
     public Hits Search(string queryString, IAnalyzer analyzer, int resultCount)
     {
-      return this.Search(queryString, analyzer, (IHitsScorer) null, resultCount);
+      return this.Search(queryString, analyzer, null, resultCount);
     }
     public Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer)
     {
-      return this.Search(queryString, analyzer, scorer, (IHitsFilter) null);
+      return this.Search(queryString, analyzer, scorer, null);
     }
     public Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, int resultCount)
     {
-      return this.Search(queryString, analyzer, scorer, (IHitsFilter) null, resultCount);
+      return this.Search(queryString, analyzer, scorer, null, resultCount);
     }
     [WebGet(RequestFormat=WebMessageFormat.Json)]
     public Document SelectDoc()
@@ -168,7 +164,7 @@ namespace Syrenor.Search
         // throws.
         if (multiSearchHitDoc.IndexId >= 0 && multiSearchHitDoc.IndexId < this.searchers.Count)
           return this.searchers[multiSearchHitDoc.IndexId].SelectDoc(doc);
-        return (Document) null;
+        return null;
       }
       throw new ArgumentException("docInfo is not a MultiSearcher s2.");
     }

@@ -24,7 +24,7 @@ namespace Syrenor.Search
     internal override Query Clone()
     {
       // The clone shares the same Term instance.
-      return (Query) new PrefixQuery(this._term, this.Boost);
+      return new PrefixQuery(this._term, this.Boost);
     }
     /// <summary>
     /// Only the term is compared, so queries that differ only in boost are equal; GetHashCode
@@ -38,11 +38,11 @@ namespace Syrenor.Search
     }
     public override int GetHashCode()
     {
-      return string.Format("ZENDAREL.SEARCH.PREFIXQUERY_{0}", (object) this._term.GetHashCode()).GetHashCode();
+      return string.Format("ZENDAREL.SEARCH.PREFIXQUERY_{0}", this._term.GetHashCode()).GetHashCode();
     }
     public override string ToString()
     {
-      return string.Format("{0} PREFIX \"{1}\"", (object) this._term.FieldName, (object) this._term.Value);
+      return string.Format("{0} PREFIX \"{1}\"", this._term.FieldName, this._term.Value);
     }
   }
 }

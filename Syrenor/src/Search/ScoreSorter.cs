@@ -19,7 +19,7 @@ namespace Syrenor.Search
     }
     public void Sort(Hits hits)
     {
-      hits.HitDocs.Sort((IComparer<HitDoc>) this);
+      hits.HitDocs.Sort(this);
     }
     /// <summary>
     /// Ties are broken by DocId, reversed along with the score direction, so ascending is the exact
@@ -29,15 +29,15 @@ namespace Syrenor.Search
     {
       if (this.m_ASC)
       {
-        int num = x.Score.CompareTo(y.Score);
-        if (num == 0)
+        int ascending = x.Score.CompareTo(y.Score);
+        if (ascending == 0)
           return y.DocId.CompareTo(x.DocId);
-        return num;
+        return ascending;
       }
-      int num1 = y.Score.CompareTo(x.Score);
-      if (num1 == 0)
+      int descending = y.Score.CompareTo(x.Score);
+      if (descending == 0)
         return x.DocId.CompareTo(y.DocId);
-      return num1;
+      return descending;
     }
     public override bool Equals(object obj)
     {

@@ -114,7 +114,7 @@ namespace Syrenor.Analysis.TokenStreams
 					// With look-behind, the next window starts right after the last word of two or
 					// more characters; with none found, it steps back about half a window, but never
 					// the whole window, so it always moves on.
-					if ((object)lastWordOfMaxLength.Keyword != null)
+					if (lastWordOfMaxLength.Keyword != null)
 						startPos -= startPos + WordMaxLength - lastWordOfMaxLength.Start - lastWordOfMaxLength.Keyword.Length;
 					else
 						startPos -= Math.Min(WordMaxLength / 2 + 1, WordMaxLength - 1);
@@ -182,7 +182,7 @@ namespace Syrenor.Analysis.TokenStreams
 				{
 					// With look-behind, the next window ends where the last multi-character word
 					// starts; otherwise it moves back by about half a window less.
-					if ((object)lastWordOfMinLength.Keyword != null)
+					if (lastWordOfMinLength.Keyword != null)
 						endPos += WordMaxLength - endPos + lastWordOfMinLength.Start;
 					else
 						endPos += WordMaxLength / 2 - 1;
@@ -247,30 +247,30 @@ namespace Syrenor.Analysis.TokenStreams
 		private WordInfo[] WordProcess(string keyword, int baseIndex)
 		{
 			List<WordInfo> list = new List<WordInfo>();
-			string text = "";
-			int num = keyword.Length;
-			while (num > 0)
+			string word = "";
+			int length = keyword.Length;
+			while (length > 0)
 			{
-				text = keyword.Substring(0, num);
+				word = keyword.Substring(0, length);
 				// A prefix is taken if the dictionary (lower-cased) or the preprocessor accepts
 				// it; a single character is always taken, so the loop always ends.
-				if (!Dict.Contains(text.ToLower()) && text.Length != 1 &&
-					(Preproc == null || !Preproc.IsKeyword(text)))
+				if (!Dict.Contains(word.ToLower()) && word.Length != 1 &&
+					(Preproc == null || !Preproc.IsKeyword(word)))
 				{
-					num--;
+					length--;
 					continue;
 				}
 				WordInfo w;
-				w.Keyword = text;
+				w.Keyword = word;
 				w.Start = baseIndex;
 				list.Add(w);
 				break;
 			}
 			if (keyword.Length > 0)
 			{
-				// Recurses on the rest of the text after the matched prefix; an empty string stops
+				// Recurses on the rest of the word after the matched prefix; an empty string stops
 				// the recursion.
-				list.AddRange(WordProcess(keyword.Substring(text.Length), baseIndex + text.Length));
+				list.AddRange(WordProcess(keyword.Substring(word.Length), baseIndex + word.Length));
 			}
 			return list.ToArray();
 		}
@@ -278,26 +278,26 @@ namespace Syrenor.Analysis.TokenStreams
 		private WordInfo[] WordProcess(string keyword, int baseIndex, bool backward)
 		{
 			List<WordInfo> list = new List<WordInfo>();
-			string text = "";
-			int num = 0;
-			while (num < keyword.Length)
+			string word = "";
+			int start = 0;
+			while (start < keyword.Length)
 			{
-				text = keyword.Substring(num);
-				if (!Dict.Contains(text.ToLower()) && text.Length != 1 &&
-					(Preproc == null || !Preproc.IsKeyword(text)))
+				word = keyword.Substring(start);
+				if (!Dict.Contains(word.ToLower()) && word.Length != 1 &&
+					(Preproc == null || !Preproc.IsKeyword(word)))
 				{
-					num++;
+					start++;
 					continue;
 				}
 				WordInfo w;
-				w.Keyword = text;
-				w.Start = baseIndex - text.Length;
+				w.Keyword = word;
+				w.Start = baseIndex - word.Length;
 				list.Add(w);
 				break;
 			}
 			if (keyword.Length > 0)
 			{
-				list.AddRange(WordProcess(keyword.Substring(0, keyword.Length - text.Length), baseIndex - text.Length, backward));
+				list.AddRange(WordProcess(keyword.Substring(0, keyword.Length - word.Length), baseIndex - word.Length, backward));
 			}
 			return list.ToArray();
 		}
@@ -327,7 +327,7 @@ namespace Syrenor.Analysis.TokenStreams
 		/// </summary>
 		internal bool IsContains(WordInfo source, WordInfo dest)
 		{
-			if (source.Start == 0 && (object)source.Keyword == null)
+			if (source.Start == 0 && source.Keyword == null)
 				return false;
 			// With overlap enabled, only single characters are hidden by a covering word.
 			if (EnableOverlapWords && dest.Keyword.Length > 1)
