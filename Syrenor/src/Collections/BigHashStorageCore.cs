@@ -59,7 +59,7 @@ namespace Syrenor.Collections
 			/// <summary>
 			/// Length extensibility.
 			/// </summary>
-			private double				_N					= (double)2;
+			private double				_N					= 2.0;
 
 		#endregion
 

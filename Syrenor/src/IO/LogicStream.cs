@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using Syrenor.Helpers;
 using Syrenor.SpaceManagement;
 
@@ -191,12 +190,8 @@ namespace Syrenor.IO
                 throw new IOException("Read not support.");
 
             // Lock the space manager and following statements :
-            bool lockWasTaken = false;
-            ISpaceManager tSpaceManager = this._SM;
-            try
+            lock (_SM)
             {
-                Monitor.Enter(_SM, ref lockWasTaken);
-
                 // Reads the first space block :
                 LogicStreamBlockPosition pos = CalculateOffset(this._P);
                 // Both indices are -1 only when the position lies past the summed block sizes; the
@@ -211,13 +206,6 @@ namespace Syrenor.IO
                 Buffer.BlockCopy(data, 0, buffer, offset, data.Length);
                 this._P += data.Length;
                 return data.Length;
-            }
-            finally
-            {
-                if (lockWasTaken)
-                {
-                    Monitor.Exit(_SM);
-                }
             } // End of lock for space manager and following statements.
         } // End of Read().
 
@@ -276,12 +264,8 @@ namespace Syrenor.IO
                 throw new IOException("Write not support.");
 
             // Lock the space manager and following statement :
-            bool lockWasTaken = false;
-            ISpaceManager tSpaceManager = this._SM;
-            try
+            lock (_SM)
             {
-                Monitor.Enter(_SM, ref lockWasTaken);
-
                 // Compare the length :
                 if (_SI.Length < value)
                 {
@@ -343,13 +327,6 @@ namespace Syrenor.IO
 
                     _SI.Modified = true;
                 } // End of 'if' statement.
-            }
-            finally
-            {
-                if (lockWasTaken)
-                {
-                    Monitor.Exit(_SM);
-                }
             } // End of lock for space manager and following statement.
 
             return;
@@ -375,12 +352,8 @@ namespace Syrenor.IO
                 throw new IOException("Write not support.");
 
             // Lock the space manager and following statements :
-            bool lockWasTaken = false;
-            ISpaceManager tSpaceManager = this._SM;
-            try
+            lock (_SM)
             {
-                Monitor.Enter(_SM, ref lockWasTaken);
-
                 // Calculate the position :
                 LogicStreamBlockPosition pos = CalculateOffset(this._P);
 
@@ -395,13 +368,6 @@ namespace Syrenor.IO
                 // SetLength to the end of stream :
                 if (this._P > this._SI.Length)
                     _SI.Length = this._P;
-            }
-            finally
-            {
-                if (lockWasTaken)
-                {
-                    Monitor.Exit(_SM);
-                }
             } // End of lock for space manager and following statements.
 
             // Set modified :
@@ -524,12 +490,8 @@ namespace Syrenor.IO
                         length = data.Length - tX;
 
                     // Lock the space manager :
-                    bool lockWasTaken = false;
-                    ISpaceManager tSpaceManager = this._SM;
-                    try
+                    lock (_SM)
                     {
-                        Monitor.Enter(_SM, ref lockWasTaken);
-
                         // Allocate the space :
                         ISpaceBlock block;
                         block = this._SM.Allocate((int) length);
@@ -542,13 +504,6 @@ namespace Syrenor.IO
                         this._SI.Add(block.Position);
                         this._SI.Capacity += block.Header.Capacity;
                         this._SI.BlockOffset.Add(this._SI.Capacity);
-                    }
-                    finally
-                    {
-                        if (lockWasTaken)
-                        {
-                            Monitor.Exit(_SM);
-                        }
                     } // End of lock for space manager.
 
                     // The loop runs again with the same index, which now points at the new block,

@@ -48,13 +48,13 @@ namespace Syrenor.SpaceManagement
                 _stream = stream;
 
                 // extends size.
-                var length = ((long)21) + size;
+                var length = (long)SimpleTagBlockHead.HeadSize + size;
                 _stream.SetLength(_stream.Length + length);
 
                 // make header.
                 var btHead /*[siteKeyLen,1]*/
-                    = new byte[21];
-                btHead[0] = (byte)1;
+                    = new byte[SimpleTagBlockHead.HeadSize];
+                btHead[0] = 1;
                 BitConverter.GetBytes(length).CopyTo(btHead, 1);
                 BitConverter.GetBytes(0).CopyTo(btHead, 9);
                 // Checksum input is the 8-byte block position followed by the header, so an
@@ -64,7 +64,7 @@ namespace Syrenor.SpaceManagement
                 btHead.CopyTo(btPos_Head, 8);
                 // Only the first 21 bytes of the 29-byte buffer are summed: the position plus
                 // header bytes 0..12.
-                var btChecksum = CrcHelper.Crc32Bytes(btPos_Head, 0, 21);
+                var btChecksum = CrcHelper.Crc32Bytes(btPos_Head, 0, SimpleTagBlockHead.HeadSize);
                 btChecksum.CopyTo(btHead, 13);
 
                 // Write into stream.
@@ -90,7 +90,7 @@ namespace Syrenor.SpaceManagement
             lock (_stream)
             {
                 var values = new byte[Header.Size];
-                _stream.Seek(_position + 21 - _stream.Position, SeekOrigin.Current);
+                _stream.Seek(_position + SimpleTagBlockHead.HeadSize - _stream.Position, SeekOrigin.Current);
                 _stream.Read(values, 0, values.Length);
                 return values;
             }
@@ -105,7 +105,7 @@ namespace Syrenor.SpaceManagement
                 var values = new byte[size - index];
                 lock (_stream)
                 {
-                    _stream.Seek(_position + 21 + index - _stream.Position, SeekOrigin.Current);
+                    _stream.Seek(_position + SimpleTagBlockHead.HeadSize + index - _stream.Position, SeekOrigin.Current);
                     _stream.Read(values, 0, values.Length);
                     return values;
                 }
@@ -124,7 +124,7 @@ namespace Syrenor.SpaceManagement
             var values = new byte[length];
             lock (_stream)
             {
-                _stream.Seek(_position + 21 + index - _stream.Position, SeekOrigin.Current);
+                _stream.Seek(_position + SimpleTagBlockHead.HeadSize + index - _stream.Position, SeekOrigin.Current);
                 _stream.Read(values, 0, values.Length);
                 return values;
             }
@@ -140,7 +140,7 @@ namespace Syrenor.SpaceManagement
             {
                 lock (_stream)
                 {
-                    _stream.Seek(_position + 21 - _stream.Position, SeekOrigin.Current);
+                    _stream.Seek(_position + SimpleTagBlockHead.HeadSize - _stream.Position, SeekOrigin.Current);
                     _stream.Write(data, 0, data.Length);
                 }
                 (Header as SimpleTagBlockHead).Size = data.Length;
@@ -155,7 +155,7 @@ namespace Syrenor.SpaceManagement
             {
                 lock (_stream)
                 {
-                    _stream.Seek(_position + 21 + index - _stream.Position, SeekOrigin.Current);
+                    _stream.Seek(_position + SimpleTagBlockHead.HeadSize + index - _stream.Position, SeekOrigin.Current);
                     _stream.Write(data, 0, data.Length);
                 }
                 // Size only grows; a write inside the used area leaves it unchanged.
@@ -175,7 +175,7 @@ namespace Syrenor.SpaceManagement
             {
                 lock (_stream)
                 {
-                    _stream.Seek(_position + 21 + index - _stream.Position, SeekOrigin.Current);
+                    _stream.Seek(_position + SimpleTagBlockHead.HeadSize + index - _stream.Position, SeekOrigin.Current);
                     _stream.Write(data, sourceIndex, length);
                 }
                 if (Header.Size < index + length)

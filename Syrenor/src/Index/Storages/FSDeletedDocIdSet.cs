@@ -13,7 +13,7 @@ namespace Syrenor.Index.Storages
     class FSDeletedDocIdSet : IDeletedDocIdSet
     {
         #region Private Members
-        HashSet<int> __innnerSet;
+        HashSet<int> __innerSet;
 
         string __dataPath;
 
@@ -21,15 +21,15 @@ namespace Syrenor.Index.Storages
         #endregion
 
         #region Properties
-        public HashSet<int> InnnerSet
+        public HashSet<int> InnerSet
         {
             get
             {
-                return __innnerSet;
+                return __innerSet;
             }
             set
             {
-                __innnerSet = value;
+                __innerSet = value;
             }
         }
         #endregion
@@ -68,7 +68,7 @@ namespace Syrenor.Index.Storages
                 IBigList sharedList = new BigList(physicalDir);
                 // Loading into a HashSet folds duplicate numbers in the stored list into one
                 // entry.
-                this.InnnerSet = new HashSet<int>(sharedList.ConvertTo<int>());
+                this.InnerSet = new HashSet<int>(sharedList.ConvertTo<int>());
                 sharedList.Close();
                 // The set matches what is on disk right after loading.
                 this.Modified = false;
@@ -79,54 +79,45 @@ namespace Syrenor.Index.Storages
         #region IDeletedDocIdSet Members
         public bool Contains(int docId)
         {
-            Measure perf = new Measure();
-            try
+            using (new Measure())
             {
-                return InnnerSet.Contains(docId);
+                return InnerSet.Contains(docId);
             }
-            finally { perf.Dispose(); }
         }
 
         public void Add(int docId)
         {
-            Measure perf = new Measure();
-            try
+            using (new Measure())
             {
                 // Modified is set even when the number is already present, so Save rewrites the
                 // file anyway.
                 this.Modified = true;
-                InnnerSet.Add(docId);
+                InnerSet.Add(docId);
             }
-            finally { perf.Dispose(); }
         }
 
         public void Remove(int docId)
         {
-            Measure perf = new Measure();
-            try
+            using (new Measure())
             {
                 this.Modified = true;
                 // Removing a number that is not present still marks the set modified.
-                InnnerSet.Remove(docId);
+                InnerSet.Remove(docId);
             }
-            finally { perf.Dispose(); }
         }
 
         public void Clear()
         {
-            Measure perf = new Measure();
-            try
+            using (new Measure())
             {
                 this.Modified = true;
-                InnnerSet.Clear();
+                InnerSet.Clear();
             }
-            finally { perf.Dispose(); }
         }
 
         public void Save()
         {
-            Measure perf = new Measure();
-            try
+            using (new Measure())
             {
                 // Nothing is written when no Add, Remove or Clear has happened since the last load
                 // or save.
@@ -137,11 +128,10 @@ namespace Syrenor.Index.Storages
                 sharedList.Clear();
                 // A HashSet has no defined order, so the numbers are written in whatever order
                 // ToList yields.
-                sharedList.AddRange(this.InnnerSet.ToList());
+                sharedList.AddRange(this.InnerSet.ToList());
                 sharedList.Close();
                 this.Modified = false;
             }
-            finally { perf.Dispose(); }
         }
         #endregion
     }

@@ -429,22 +429,22 @@ namespace Syrenor.Index.Storages
     class RAMDeletedDocIdSet : IDeletedDocIdSet
     {        
         #region Properties
-        HashSet<int> __innnerSet;
+        HashSet<int> __innerSet;
 
-        public HashSet<int> InnnerSet
+        public HashSet<int> InnerSet
         {
-            get { return __innnerSet; }
-            set { __innnerSet = value; }
+            get { return __innerSet; }
+            set { __innerSet = value; }
         }
         #endregion
 
-        public RAMDeletedDocIdSet() { this.InnnerSet = new HashSet<int>(); }
+        public RAMDeletedDocIdSet() { this.InnerSet = new HashSet<int>(); }
 
         #region IDeletedDocIdSet Members
         public bool Contains(int docId)
         {
             Measure perf = new Measure();
-            var result = InnnerSet.Contains(docId);
+            var result = InnerSet.Contains(docId);
             perf.LogDuration();
             return result;
         }
@@ -452,21 +452,21 @@ namespace Syrenor.Index.Storages
         public void Add(int docId)
         {
             Measure perf = new Measure();
-            InnnerSet.Add(docId);
+            InnerSet.Add(docId);
             perf.LogDuration();
         }
 
         public void Remove(int docId)
         {
             Measure perf = new Measure();
-            InnnerSet.Remove(docId);
+            InnerSet.Remove(docId);
             perf.LogDuration();
         }
 
         public void Clear()
         {
             Measure perf = new Measure();
-            InnnerSet.Clear();
+            InnerSet.Clear();
             perf.LogDuration();
         }
 
