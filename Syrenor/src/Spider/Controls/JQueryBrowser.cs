@@ -70,36 +70,7 @@ namespace Syrenor.Spider.Controls
 
         #region RaiseLog
 
-        private RaiseLogEventHandler RaiseLogDelegate;
-        public event RaiseLogEventHandler RaiseLog
-        {
-            add
-            {
-                RaiseLogEventHandler h = RaiseLogDelegate;
-                RaiseLogEventHandler a;
-                // This is a lock-free subscription. The loop swaps in the combined delegate only
-                // if the field still holds the value read in this pass; otherwise it retries with
-                // the newer value. That way concurrent add/remove calls never lose a handler. The
-                // same pattern is used by every event below.
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<RaiseLogEventHandler>(
-                    ref RaiseLogDelegate, (RaiseLogEventHandler)System.Delegate.Combine(a, value), h);
-                } while (a != h);
-            }
-            remove
-            {
-                RaiseLogEventHandler h = RaiseLogDelegate;
-                RaiseLogEventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<RaiseLogEventHandler>(
-                    ref RaiseLogDelegate, (RaiseLogEventHandler)System.Delegate.Remove(a, value), h);
-                } while (a != h);
-            }
-        }
+        public event RaiseLogEventHandler RaiseLog;
 
         /// <summary>
         /// Raise log.
@@ -107,8 +78,8 @@ namespace Syrenor.Spider.Controls
         /// <param name="logText">Log text.</param>
         private void WriteLog(String logText)
         {
-            if (RaiseLogDelegate != null)
-                RaiseLogDelegate(this, new JQueryBrowserLogEventArgs(logText));
+            if (RaiseLog != null)
+                RaiseLog(this, new JQueryBrowserLogEventArgs(logText));
         }
 
         /// <summary>
@@ -124,33 +95,7 @@ namespace Syrenor.Spider.Controls
 
         #region CurrentElementChanged
 
-        private EventHandler CurrentElementChangedDelegate;
-
-        public event EventHandler CurrentElementChanged
-        {
-            add
-            {
-                EventHandler h = CurrentElementChangedDelegate;
-                EventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<EventHandler>(
-                    ref CurrentElementChangedDelegate, (EventHandler)System.Delegate.Combine(a, value), h);
-                } while (a != h);
-            }
-            remove
-            {
-                EventHandler h = CurrentElementChangedDelegate;
-                EventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<EventHandler>(
-                    ref CurrentElementChangedDelegate, (EventHandler)System.Delegate.Remove(a, value), h);
-                } while (a != h);
-            }
-        }
+        public event EventHandler CurrentElementChanged;
 
         private void RaiseCurrentElementChanged()
         {
@@ -160,84 +105,31 @@ namespace Syrenor.Spider.Controls
                 CurrentElement.Highlight(HighlightEnabled);
             }
 
-            if (CurrentElementChangedDelegate != null)
+            if (CurrentElementChanged != null)
             {
-                CurrentElementChangedDelegate(this, new EventArgs());
+                CurrentElementChanged(this, new EventArgs());
             }
         }
         #endregion
 
         #region AvailableStatusChanged
 
-        private EventHandler AvailableStatusChangedDelegate;
-
-        public event EventHandler AvailableStatusChanged
-        {
-            add
-            {
-                EventHandler h = AvailableStatusChangedDelegate;
-                EventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<EventHandler>(
-                    ref AvailableStatusChangedDelegate, (EventHandler)System.Delegate.Combine(a, value), h);
-                } while (a != h);
-            }
-            remove
-            {
-                EventHandler h = AvailableStatusChangedDelegate;
-                EventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<EventHandler>(
-                    ref AvailableStatusChangedDelegate, (EventHandler)System.Delegate.Remove(a, value), h);
-                } while (a != h);
-            }
-        }
+        public event EventHandler AvailableStatusChanged;
         #endregion
         #region OnError
 
-        private EventHandler<Syrenor.Exceptions.ExceptionEventArgs> OnErrorDelegate;
         /// <summary>
         /// Fire when error occur interiorly.
         /// </summary>
-        public event EventHandler<Syrenor.Exceptions.ExceptionEventArgs> OnError
-        {
-            add
-            {
-                EventHandler<Syrenor.Exceptions.ExceptionEventArgs> h = OnErrorDelegate;
-                EventHandler<Syrenor.Exceptions.ExceptionEventArgs> a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<EventHandler<Syrenor.Exceptions.ExceptionEventArgs>>(
-                    ref OnErrorDelegate, (EventHandler<Syrenor.Exceptions.ExceptionEventArgs>)System.Delegate.Combine(a, value), h);
-                } while (a != h);
-            }
-            remove
-            {
-                EventHandler<Syrenor.Exceptions.ExceptionEventArgs> h = OnErrorDelegate;
-                EventHandler<Syrenor.Exceptions.ExceptionEventArgs> a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<EventHandler<Syrenor.Exceptions.ExceptionEventArgs>>(
-                    ref OnErrorDelegate, (EventHandler<Syrenor.Exceptions.ExceptionEventArgs>)System.Delegate.Remove(a, value), h);
-                } while (a != h);
-            }
-        }
+        public event EventHandler<Syrenor.Exceptions.ExceptionEventArgs> OnError;
         #endregion
 
         #region SelectionNotFound
 
-        private SelectionNotFoundEventHandler SelectionNotFoundDelegate;
-
         protected void OnSelectionNotFound(SelectionNotFoundEventArgs e)
         {
-            if (SelectionNotFoundDelegate != null)
-                SelectionNotFoundDelegate(this, e);
+            if (SelectionNotFound != null)
+                SelectionNotFound(this, e);
         }
 
         /// <summary>
@@ -245,59 +137,10 @@ namespace Syrenor.Spider.Controls
         /// </summary>
         /// <param name="sender">JQuery browser.</param>
         /// <param name="e">Selection not found event args.</param>
-        public event SelectionNotFoundEventHandler SelectionNotFound
-        {
-            add
-            {
-                SelectionNotFoundEventHandler h = SelectionNotFoundDelegate;
-                SelectionNotFoundEventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<SelectionNotFoundEventHandler>(
-                    ref SelectionNotFoundDelegate, (SelectionNotFoundEventHandler)System.Delegate.Combine(a, value), h);
-                } while (a != h);
-            }
-            remove
-            {
-                SelectionNotFoundEventHandler h = SelectionNotFoundDelegate;
-                SelectionNotFoundEventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<SelectionNotFoundEventHandler>(
-                    ref SelectionNotFoundDelegate, (SelectionNotFoundEventHandler)System.Delegate.Remove(a, value), h);
-                } while (a != h);
-            }
-        }
+        public event SelectionNotFoundEventHandler SelectionNotFound;
         #endregion
 
-        private EventHandler stateChanged;
-        public event EventHandler StateChanged
-        {
-            add
-            {
-                EventHandler h = stateChanged;
-                EventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<EventHandler>(
-                    ref stateChanged, (EventHandler)System.Delegate.Combine(a, value), h);
-                } while (a != h);
-            }
-            remove
-            {
-                EventHandler h = stateChanged;
-                EventHandler a;
-                do
-                {
-                    a = h;
-                    h = System.Threading.Interlocked.CompareExchange<EventHandler>(
-                    ref stateChanged, (EventHandler)System.Delegate.Remove(a, value), h);
-                } while (a != h);
-            }
-        }
+        public event EventHandler StateChanged;
 
         #endregion
 
@@ -563,9 +406,9 @@ namespace Syrenor.Spider.Controls
                 if (value != m_AvailableForService)
                 {
                     m_AvailableForService = value;
-                    if (AvailableStatusChangedDelegate != null)
+                    if (AvailableStatusChanged != null)
                     {
-                        AvailableStatusChangedDelegate(this, new EventArgs());
+                        AvailableStatusChanged(this, new EventArgs());
                     }
                 }
 
@@ -726,9 +569,9 @@ namespace Syrenor.Spider.Controls
         private void OnStateChange(EventArgs e)
         {
             WriteLog(String.Format("Browser state: {0}", State));
-            if (stateChanged != null)
+            if (StateChanged != null)
             {
-                stateChanged(this, e);
+                StateChanged(this, e);
             }
         }
 
@@ -790,9 +633,9 @@ namespace Syrenor.Spider.Controls
                 // If an exception occurs, the list returned holds the nodes collected before the
                 // failure, and the logged count reflects that partial list.
                 WriteLog("SelectNodes = {0} => {1}(' {2}')", nodes.Count, error.Message, jQueryExpression);
-                if (OnErrorDelegate != null)
+                if (OnError != null)
                 {
-                    OnErrorDelegate(this, new Syrenor.Exceptions.ExceptionEventArgs() { Error = error });
+                    OnError(this, new Syrenor.Exceptions.ExceptionEventArgs() { Error = error });
                 }
             }
             return nodes;
@@ -842,9 +685,9 @@ namespace Syrenor.Spider.Controls
             catch (Exception error)
             {
                 WriteLog("SelectSingleNode = {0} => {1}", error.Message, jQueryExpression);
-                if (OnErrorDelegate != null)
+                if (OnError != null)
                 {
-                    OnErrorDelegate(this, new Syrenor.Exceptions.ExceptionEventArgs() { Error = error });
+                    OnError(this, new Syrenor.Exceptions.ExceptionEventArgs() { Error = error });
                 }
             }
             return newContext;
