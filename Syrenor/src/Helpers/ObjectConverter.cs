@@ -455,8 +455,7 @@ namespace Syrenor.Helpers
                     ms.Write(BitConverter.GetBytes(objBytes.Length), 0, 4);
                     ms.Write(objBytes, 0, objBytes.Length);
                 }
-                byte[] data = ms.ToArray();
-                return data;
+                return ms.ToArray();
             }
         }
 
@@ -489,8 +488,7 @@ namespace Syrenor.Helpers
         {
             using (MemoryStream ms = new MemoryStream(buffer))
             {
-                object array = formatter.Deserialize(ms);
-                return (BitArray)array;
+                return (BitArray)formatter.Deserialize(ms);
             }
         }
 

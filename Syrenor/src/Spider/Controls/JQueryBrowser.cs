@@ -50,7 +50,7 @@ namespace Syrenor.Spider.Controls
         /// <summary>
         /// Maximum navigate timeout (seconds), default is 2147483647 seconds (2147483647s = 596.5h). 
         /// </summary>
-        private double m_dbMaxNavigateTimeout = (double)int.MaxValue;
+        private double m_dbMaxNavigateTimeout = int.MaxValue;
 
         /// <summary>
         /// Last time to navigate.
